@@ -58,7 +58,7 @@ namespace PhysCoop
 
             // Sets the first label here because UpdateText needs ScreenManager, which is not yet
             // assigned while constructing.
-            switch(sm.GameSaveInfo.GameDifficulty)
+            switch((ScreenManager.GameDifficulty)sm.GameSaveInfo.GameDifficulty)
             {
                 case ScreenManager.GameDifficulty.Easy:
                     // Trailing spaces pad the shorter names to the width of the longer ones.
@@ -88,7 +88,7 @@ namespace PhysCoop
             playGameMenuEntry.Text = "Start Game";
             selectMapMenuEntry.Text = "Select Map";
 
-            switch (this.ScreenManager.GameSaveInfo.GameDifficulty)
+            switch ((ScreenManager.GameDifficulty)this.ScreenManager.GameSaveInfo.GameDifficulty)
             {
                 case ScreenManager.GameDifficulty.Easy:
                     difficultyMenuEntry.Text = "Difficulty: Easy   ";
@@ -192,8 +192,8 @@ namespace PhysCoop
         void DifficultyMenuEntrySelectRight(object sender, PlayerIndexEventArgs e)
         {
             // Wraps from Master back to Easy; the flag is passed as true.
-            IncMenuOption<ScreenManager.GameDifficulty>(ref this.ScreenManager.GameSaveInfo.GameDifficulty, ScreenManager.GameDifficulty.Easy,
-                                                        ScreenManager.GameDifficulty.Master, true);
+            IncMenuOption(ref this.ScreenManager.GameSaveInfo.GameDifficulty, (int)ScreenManager.GameDifficulty.Easy,
+                                                        (int)ScreenManager.GameDifficulty.Master, true);
             UpdateText();
 
             this.ScreenManager.NeedToUseStorage = true;
@@ -202,8 +202,8 @@ namespace PhysCoop
 
         void DifficultyMenuEntrySelectLeft(object sender, PlayerIndexEventArgs e)
         {
-            DecMenuOption<ScreenManager.GameDifficulty>(ref this.ScreenManager.GameSaveInfo.GameDifficulty, ScreenManager.GameDifficulty.Easy,
-                                                        ScreenManager.GameDifficulty.Master, true);
+            DecMenuOption(ref this.ScreenManager.GameSaveInfo.GameDifficulty, (int)ScreenManager.GameDifficulty.Easy,
+                                                        (int)ScreenManager.GameDifficulty.Master, true);
 
             UpdateText();
 

@@ -79,6 +79,7 @@ namespace PhysCoop
 
         private ContentManager content;
         private SpriteBatch spriteBatch;
+        private static GraphicsDeviceManager graphics { get { return PhysCoop.graphics; } }
 
         private AudioEngine audioEngine;
         private WaveBank waveBank;
@@ -198,7 +199,7 @@ namespace PhysCoop
             string levelName = stageID.ToString().PadLeft(3, c);
 
             XmlSerializer levelSerializer = new XmlSerializer(typeof(LevelFileData));
-            FileStream fs = new FileStream(StorageContainer.TitleLocation + "\\content\\stages\\" + levelName + ".xml", FileMode.Open, FileAccess.Read);
+            FileStream fs = new FileStream(Path.Combine(StorageContainer.TitleLocation, "Content", "stages", levelName + ".xml"), FileMode.Open, FileAccess.Read);
             this.Level = (LevelFileData)levelSerializer.Deserialize(fs);
             fs.Close();
 
@@ -2045,7 +2046,7 @@ namespace PhysCoop
         {
             char c = '0';
             string levelName = levelId.ToString().PadLeft(3, c);
-            string path = StorageContainer.TitleLocation + "\\content\\stages\\" + levelName + ".";
+            string path = Path.Combine(StorageContainer.TitleLocation, "Content", "stages", levelName + ".");
 
             LevelFileData.Room room = this.Level.RoomList[roomIndex];
             room.PreData = new LevelFileData.PrecalculatedData();

@@ -166,7 +166,7 @@ namespace PhysCoop
             XmlSerializer deserializer = new XmlSerializer(typeof(DamageInfo));
             // Read directly from the title folder rather than through the content pipeline, so the
             // XML must ship as a plain file. A missing file throws here and stops the whole load.
-            FileStream fileStream = new FileStream(StorageContainer.TitleLocation + "\\content\\DamagePositionInfo.xml", FileMode.Open, FileAccess.Read);
+            FileStream fileStream = new FileStream(Path.Combine(StorageContainer.TitleLocation, "Content", "DamagePositionInfo.xml"), FileMode.Open, FileAccess.Read);
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             // With no resolver, external DTDs and entities in the file are not fetched.
             readerSettings.XmlResolver = null;

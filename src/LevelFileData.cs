@@ -52,6 +52,10 @@ namespace PhysCoop
 		#region Room Class
 		public class Room
 		{
+			/// <summary>
+			/// The side of a room on X and Z.
+			/// </summary>
+			public const int WORLDROOMSIZE = 1024;
 			public List<Dark> DarkAreas = new List<Dark>();
 			[XmlIgnore]
 			public PrecalculatedData PreData;

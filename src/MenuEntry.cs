@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 #endregion
 
 namespace PhysCoop
@@ -86,6 +85,14 @@ namespace PhysCoop
 
         #region Initialization
 
+
+        /// <summary>
+        /// Constructs a new menu entry with the specified text, neither locked nor removed in any version.
+        /// </summary>
+        public MenuEntry(string text)
+            : this(text, false, false, false)
+        {
+        }
 
         /// <summary>
         /// Constructs a new menu entry with the specified text.

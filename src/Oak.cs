@@ -140,7 +140,7 @@ namespace PhysCoop
         /// </summary>
         /// <param name="vector"></param>
         /// <returns></returns>
-        public static Vector3 V2toV3(Vector2 vector)
+        public static Vector3 V2toV3(this Vector2 vector)
         {
             // Maps the 2D Y onto 3D Z and leaves height at zero.
             return new Vector3(vector.X, 0, vector.Y);
@@ -151,7 +151,7 @@ namespace PhysCoop
         /// </summary>
         /// <param name="vector"></param>
         /// <returns></returns>
-        public static Vector2 V3toV2(Vector3 vector)
+        public static Vector2 V3toV2(this Vector3 vector)
         {
             return new Vector2(vector.X, vector.Z);
         }
@@ -182,7 +182,7 @@ namespace PhysCoop
             else return true;
         }
 
-        public static bool IntersectAABB2DvsAABB2D(AABB2D a, ref AABB2D b)
+        public static bool IntersectAABB2DvsAABB2D(this AABB2D a, ref AABB2D b)
         {
             if (a.Max.X < b.Min.X || a.Min.X > b.Max.X) return false;
             else if (a.Max.Y < b.Min.Y || a.Min.Y > b.Max.Y) return false;
@@ -192,7 +192,7 @@ namespace PhysCoop
         /// <summary>
         /// Points on the boundary count as inside.
         /// </summary>
-        public static bool PositionInsideAABB2D(Vector2 pos, AABB2D aabb)
+        public static bool PositionInsideAABB2D(this Vector2 pos, AABB2D aabb)
         {
             if (pos.X < aabb.Min.X || pos.X > aabb.Max.X) return false;
             else if (pos.Y < aabb.Min.Y || pos.Y > aabb.Max.Y) return false;
@@ -249,7 +249,7 @@ namespace PhysCoop
             return (v2 - v1).LengthSquared() < delta;
         }
 
-        public static bool NearlyEqual(Vector2 v1, Vector2 v2, float delta)
+        public static bool NearlyEqual(this Vector2 v1, Vector2 v2, float delta)
         {
             return (v2 - v1).LengthSquared() < delta;
         }

@@ -57,7 +57,7 @@ namespace PhysCoop
 
         void QuitGameMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            MessageBoxScreen confirmQuitMessageBox = new MessageBoxScreen("Are you sure you want to quit this game?");
+            MessageBoxScreen confirmQuitMessageBox = new MessageBoxScreen("Are you sure you want to quit this game?", true);
 
             confirmQuitMessageBox.Accepted += ConfirmQuitMessageBoxAccepted;
 
@@ -104,7 +104,7 @@ namespace PhysCoop
 
         void OptionsMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            ScreenManager.AddScreen(new GameOptionsMenuScreen(ScreenManager));
+            ScreenManager.AddScreen(new GameOptionsMenuScreen(ScreenManager), e.PlayerIndex);
             ScreenManager.MenuSoundBank.PlayCue("Menu_Select");
         }
 

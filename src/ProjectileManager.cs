@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.Phultex.Effects;
 using System;
 using Microsoft.Xna.Framework.Content;
 
@@ -203,7 +202,7 @@ namespace PhysCoop
 				case ProjectileType.Laser:
 					p.IsSolid = false;
 					p.Velocity = dir * 15.5f;
-					p.LWHScale = new Vector3(15f, 15f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.Laser].BeamLength);
+					p.LWHScale = new Vector3(15f, 15f, Weapon.Attr[(int)Weapon.WeaponType.Lasergun].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.LaserBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -211,7 +210,7 @@ namespace PhysCoop
 				case ProjectileType.Gauss:
 					p.IsSolid = false;
 					p.Velocity = dir * 18.5f;
-					p.LWHScale = new Vector3(7.5f, 7.5f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.Gauss].BeamLength);
+					p.LWHScale = new Vector3(7.5f, 7.5f, Weapon.Attr[(int)Weapon.WeaponType.Gaussgun].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.GaussBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -219,7 +218,7 @@ namespace PhysCoop
 				case ProjectileType.Blaster:
 					p.IsSolid = false;
 					p.Velocity = dir * 13.5f;
-					p.LWHScale = new Vector3(18f, 18f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.Blaster].BeamLength);
+					p.LWHScale = new Vector3(18f, 18f, Weapon.Attr[(int)Weapon.WeaponType.Blaster].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.BlasterBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -238,7 +237,7 @@ namespace PhysCoop
 				case ProjectileType.E01_RedLaser:
 					p.IsSolid = false;
 					p.Velocity = dir * 12.5f;
-					p.LWHScale = new Vector3(12f, 12f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E01_RedLaser].BeamLength);
+					p.LWHScale = new Vector3(12f, 12f, Weapon.Attr[(int)Weapon.WeaponType.E01_RedLaser].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E01_RedLaserBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -257,7 +256,7 @@ namespace PhysCoop
 				case ProjectileType.E03_YellowArchLaser:
 					p.IsSolid = false;
 					p.Velocity = dir * 10.5f;
-					p.LWHScale = new Vector3(32f, 32f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E03_YellowArchLaser].BeamLength);
+					p.LWHScale = new Vector3(32f, 32f, Weapon.Attr[(int)Weapon.WeaponType.E03_YellowArchLaser].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E03_YellowArchLaserBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -265,7 +264,7 @@ namespace PhysCoop
 				case ProjectileType.E04_SniperGauss:
 					p.IsSolid = false;
 					p.Velocity = dir * 19.5f;
-					p.LWHScale = new Vector3(9f, 9f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E04_SniperGauss].BeamLength);
+					p.LWHScale = new Vector3(9f, 9f, Weapon.Attr[(int)Weapon.WeaponType.E04_SniperGauss].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E04_SniperGaussBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -273,7 +272,7 @@ namespace PhysCoop
 				case ProjectileType.E05_Gauss:
 					p.IsSolid = false;
 					p.Velocity = dir * 14.5f;
-					p.LWHScale = new Vector3(15f, 15f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E05_Gauss].BeamLength);
+					p.LWHScale = new Vector3(15f, 15f, Weapon.Attr[(int)Weapon.WeaponType.E05_Gauss].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E04_SniperGaussBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -281,7 +280,7 @@ namespace PhysCoop
 				case ProjectileType.E09_BigYellowBlaster:
 					p.IsSolid = false;
 					p.Velocity = dir * 9.5f;
-					p.LWHScale = new Vector3(45f, 45f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E09_BigYellowBlaster].BeamLength);
+					p.LWHScale = new Vector3(45f, 45f, Weapon.Attr[(int)Weapon.WeaponType.E09_BigYellowBlaster].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E09_BigYellowBlasterBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -300,7 +299,7 @@ namespace PhysCoop
 				case ProjectileType.E11_4Gauss:
 					p.IsSolid = false;
 					p.Velocity = dir * 12.5f;
-					p.LWHScale = new Vector3(42f, 42f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E11_4Gauss].BeamLength);
+					p.LWHScale = new Vector3(42f, 42f, Weapon.Attr[(int)Weapon.WeaponType.E11_4Gauss].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E11_4GaussBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;
@@ -308,7 +307,7 @@ namespace PhysCoop
 				case ProjectileType.E12_RedBlaster:
 					p.IsSolid = false;
 					p.Velocity = dir * 11.5f;
-					p.LWHScale = new Vector3(18f, 18f, PhysCoop.Weapon.Attr[(int)PhysCoop.Weapon.WeaponType.E12_RedBlaster].BeamLength);
+					p.LWHScale = new Vector3(18f, 18f, Weapon.Attr[(int)Weapon.WeaponType.E12_RedBlaster].BeamLength);
 					p.BeamIndex = screen.particleEffectManager.AdditiveProjectileBeams.CreateBeam(
 						screen.particleEffectManager.AdditiveProjectileBeams.E12_RedBlasterBeam, p.LWHScale, Oak.V2ToAngle(dir), p.Position, 1);
 					p.DeathEffect = ParticleEffectManager.EnemyDeathEffect.ParticleExplode;

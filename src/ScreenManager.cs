@@ -18,6 +18,11 @@ namespace PhysCoop
 
         #region Fields
 
+        /// <summary>
+        /// The values 0 to 3 that SavedGame.GameDifficulty holds.
+        /// </summary>
+        public enum GameDifficulty { Easy, Normal, Hard, Master }
+
         private class TutorialMessage
         {
             public string message;
@@ -599,13 +604,14 @@ namespace PhysCoop
                                         GamePlayScreenFade = 128;
                                 }
                             }
-                            else
-                                coveredByOtherScreen = true;
 
-                            // Update the screen.
-                            if (screen.IsPopup == false)
-                                coveredByOtherScreen = false;
-                            screen.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+                            // Update the screen. Only a popup is hidden by the screens above it;
+                            // gameplay is dimmed instead.
+                            screen.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen && screen.IsPopup);
+
+                            // Every screen but gameplay covers the screens below it.
+                            if (screen.GetType() != typeof(GameplayScreen))
+                                coveredByOtherScreen = true;
 
                             if (screen.ScreenState == ScreenState.TransitionOn ||
                                 screen.ScreenState == ScreenState.Active)
@@ -617,14 +623,6 @@ namespace PhysCoop
                                     screen.HandleInput(input);
 
                                     otherScreenHasFocus = true;
-                                }
-
-                                // If this is an active non-popup, inform any subsequent
-                                // screens that they are covered by it.
-                                if (!screen.IsPopup)
-                                {
-                                    coveredByOtherScreen = true;
-
                                 }
                             }
                         }

@@ -264,7 +264,7 @@ namespace PhysCoop
             // The direction is normalized again so Range is measured in world units along the ray.
             vec.Normalize();
             if (Attr[(int)WpnType].IsBallistic)
-                Shooter.screen.SpecialRayCast(Origin.V3toV2(), Origin.V3toV2()+vec*Attr[(int)WpnType].Range, this);
+                Shooter.screen.SpecialRayCast(Origin.V3toV2(), Origin.V3toV2()+vec*Attr[(int)WpnType].Range, this, -1, null);
             else Shooter.screen.ProjectilesManager.SpawnProjectile(this.Shooter, Attr[(int)WpnType].ProjectileSpawnType,
                 Attr[(int)WpnType].Damage, Origin, vec, Attr[(int)WpnType].Range);
         }

@@ -1,0 +1,19 @@
+// Stand-in for XNA Game Studio 3.1: Microsoft.Xna.Framework.Vector4 (real math).
+namespace Microsoft.Xna.Framework
+{
+    public struct Vector4
+    {
+        public float X;
+        public float Y;
+        public float Z;
+        public float W;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+            W = w;
+        }
+    }
+}
