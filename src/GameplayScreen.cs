@@ -950,7 +950,7 @@ namespace PhysCoop
             if (Guide.IsTrialMode && ai.Wave == 3)
                 stats.TitleMessage = "Trial Limited to Wave 2/" + GameLimits.MAXWAVE.ToString();
             else
-                if (ai.Wave < GameLimits.MAXWAVE)
+                if (ai.Wave <= GameLimits.MAXWAVE)
                     stats.TitleMessage = "Game Over on Wave " + ai.Wave.ToString() + "/" + GameLimits.MAXWAVE.ToString();
                 else
                     stats.TitleMessage = "All Waves Completed";
