@@ -49,7 +49,6 @@ namespace PhysCoop
     {
       screenManager = sm;
       screen = scr;
-      SetNoTarget();
       MyEnemyType = type;
       SetMorale(Braveness.Medium);
       ReactionTimer = 0;
@@ -212,6 +211,8 @@ namespace PhysCoop
       Position = rslt.Position;
       UpdateAABB();
       InArea = rslt.Area;
+      // Set once the area is known, since it makes the start area the area to go to.
+      SetNoTarget();
       GoalPosArea = Oak.V3toV2(Position);
       NextExitChoosenPosition = GoalPosArea;
       AimGoalDir = Vector2.Normalize(Oak.AngleToV2(MathHelper.ToRadians(screen.rnd.Next(360))));
