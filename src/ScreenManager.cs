@@ -1274,11 +1274,10 @@ namespace PhysCoop
                 }
             }
 
-            // When the id is not found, the map is reset to id 1 and the index is set to 0, but
-            // the method returns 1.
+            // When the id is not found, the map is reset to id 1 and the index is set to 0.
             MapsContainer.ListMapIndex = 0;
             GameSaveInfo.CurrentMapId = 1;
-            return 1;
+            return 0;
         }
 
         public int FindMapId(int listIndex)
