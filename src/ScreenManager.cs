@@ -1063,6 +1063,7 @@ namespace PhysCoop
             }
             else
                 GlobalSettings = new GameSettings();
+            UpdateVolumes();
 
             // done with container
             container.Dispose();
