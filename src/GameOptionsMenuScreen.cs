@@ -117,15 +117,14 @@ namespace PhysCoop
         }
 
         /// <summary>
-        /// Swaps in a fresh GameSettings holding the defaults. Volumes are not re-applied here, so
-        /// the audio keeps its old levels until a volume entry changes or UpdateVolumes runs
-        /// elsewhere.
+        /// Swaps in a fresh GameSettings holding the defaults, and applies its volumes at once.
         /// </summary>
         protected override void OnSelectY(PlayerIndex playerIndex)
         {
             // Reset game settings on screen to defaults
             ScreenManager.GlobalSettings = new GameSettings();
             UpdateText();
+            ScreenManager.UpdateVolumes();
             ScreenManager.MenuSoundBank.PlayCue("Menu_Change");
         }
 
