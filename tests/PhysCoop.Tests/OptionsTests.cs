@@ -1,6 +1,8 @@
 using System.IO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace PhysCoop.Tests
@@ -65,6 +67,71 @@ namespace PhysCoop.Tests
                 Assert.Contains("Game Music Volume : 5", next.Text);
                 Assert.Equal(1f, Volume(next, "menuSoundCategory"));
                 Assert.Equal(1f, Volume(next, "musicCategory"));
+            }
+        }
+
+        [Fact]
+        public void PlayerSettingsAndControllerLayoutChangeAndAreSavedInTheGamertagFile()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                ScreenManager sm = h.ScreenManager;
+                h.ToGameSetup();
+                // This game switches the sensitivity and layout options off and has one layout.
+                sm.UseOptionSensitivity = true;
+                sm.UseOptionControllerLayouts = true;
+                sm.ControllerLayouts.Layouts.Add(sm.ControllerLayouts.Layouts[0]);
+                h.Press("P1.Y");
+                h.Wait(10);
+                h.Press("P1.DPadRight");
+                h.Press("P1.DPadDown");
+                h.Press("P1.DPadRight");
+                h.Press("P1.DPadDown");
+                h.Press("P1.A");
+                h.Wait(10);
+                Assert.NotNull(h.Top<ControllerLayoutSelectMenuScreen>());
+                h.Press("P1.DPadRight");
+                h.Press("P1.A");
+                h.Wait(40);
+                h.Press("P1.DPadDown");
+                h.Press("P1.DPadRight");
+                h.Press("P1.DPadDown");
+                h.Press("P1.DPadLeft");
+                Assert.Contains("Turn Left/Right Aiming:  On", h.Text);
+                Assert.Contains("Look Sensitivity: 6", h.Text);
+                Assert.Contains("Gamepad Vibration: Off", h.Text);
+
+                h.Press("P1.B");
+                h.Wait(2);
+                string saved = h.SavedFile("Player1.cfg");
+                Assert.Contains("<AimTurnLeftRightMode>true</AimTurnLeftRightMode>", saved);
+                Assert.Contains("<Sensitivity>6</Sensitivity>", saved);
+                Assert.Contains("<ControllerLayout>1</ControllerLayout>", saved);
+                Assert.Contains("<SwitchThumbSticks>true</SwitchThumbSticks>", saved);
+                Assert.Contains("<GamePadVibration>false</GamePadVibration>", saved);
+            }
+        }
+
+        [Fact]
+        public void VibrationReachesOnlyThePadsOfPlayersInTheGameWhoHaveItOn()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                ScreenManager sm = h.ScreenManager;
+                h.ToGameSetup();
+                h.Press("P2.X");
+                h.Wait(2);
+                h.Press("P2.X");
+                sm.PersonalSettings[1].GamePadVibration = false;
+                h.StartMap();
+                Assert.NotNull(h.Top<GameplayScreen>());
+
+                for (int pad = 0; pad < 3; pad++)
+                    sm.SetGamePadVibration((PlayerIndex)pad, 0.5f, 0.25f, false, 30);
+                h.Wait(1);
+                Assert.Equal(new Vector2(0.5f, 0.25f), ScriptedInput.Pads[0].Vibration);
+                Assert.Equal(Vector2.Zero, ScriptedInput.Pads[1].Vibration);
+                Assert.Equal(Vector2.Zero, ScriptedInput.Pads[2].Vibration);
             }
         }
     }
