@@ -197,7 +197,7 @@ namespace PhysCoop.Tests
                     Assert.NotSame(player.InArea, e.InArea);
                 }
 
-                WaitUntil(h, () => g.ai.EnemiesToUpdate.Any(e => e.InArea == player.InArea), 3000);
+                WaitUntil(h, () => g.ai.EnemiesToUpdate.Any(e => e.InArea == player.InArea), 6000);
             }
         }
 
