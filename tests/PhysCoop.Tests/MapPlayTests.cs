@@ -17,9 +17,7 @@ namespace PhysCoop.Tests
     {
         static GameplayScreen StartMap(GameHarness h)
         {
-            h.ToMainMenu();
-            h.Press("P1.A");
-            h.Wait(60);
+            h.ToGameSetup();
             h.Press("P1.A");
             WaitUntil(h, () => h.Top<GameplayScreen>() != null && h.Top<GameplayScreen>().ai != null
                 && h.Top<GameplayScreen>().ai.EnemiesToUpdate.Count > 0, 900);
