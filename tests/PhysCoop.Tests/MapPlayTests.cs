@@ -188,7 +188,8 @@ namespace PhysCoop.Tests
             {
                 GameplayScreen g = StartMap(h);
                 Player player = g.playerList[0];
-                Assert.True(g.ai.EnemiesToUpdate.Count >= g.ai.WAVEMAXENEMIES[0]);
+                // A wave's enemies are counted by attempts; a type past its cap of instances is refused.
+                Assert.InRange(g.ai.EnemiesToUpdate.Count, g.ai.WAVEMAXENEMIES[0] - AIManager.MAXINSTANCES, g.ai.WAVEMAXENEMIES[0] + 10);
                 foreach (Enemy e in g.ai.EnemiesToUpdate)
                 {
                     Assert.False(g.SpecialRayCast(e.Position.V3toV2(), player.Position.V3toV2(), null, -1, null));
