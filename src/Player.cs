@@ -225,7 +225,7 @@ namespace PhysCoop
                 if (shooter is Player)
                 {
                     (shooter as Player).IncDecScore(-(int)Weapon.Attr[(int)shooter.SelectedWeapon.WpnType].FFAmount);
-                    screen.stats.FriendlyFire[index] -= (int)Weapon.Attr[(int)shooter.SelectedWeapon.WpnType].FFAmount;
+                    screen.stats.FriendlyFire[(shooter as Player).index] -= (int)Weapon.Attr[(int)shooter.SelectedWeapon.WpnType].FFAmount;
 
                     DamageGlobalHealth((int)(((float)damage) * screen.FFGlobalHealthDamageMultiplier));
 
