@@ -11,9 +11,7 @@ namespace PhysCoop.Tests
         /// e.g. to change the difficulty), then steps until wave 1 of map 1 has spawned.
         public static GameplayScreen ToWave1(GameHarness h, params string[] setupPresses)
         {
-            h.ToMainMenu();
-            h.Press("P1.A");
-            h.Wait(60);
+            h.ToGameSetup();
             foreach (string press in setupPresses)
             {
                 h.Press(press);

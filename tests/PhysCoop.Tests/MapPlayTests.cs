@@ -15,15 +15,6 @@ namespace PhysCoop.Tests
     /// </summary>
     public class MapPlayTests
     {
-        static GameplayScreen StartMap(GameHarness h)
-        {
-            h.ToGameSetup();
-            h.Press("P1.A");
-            WaitUntil(h, () => h.Top<GameplayScreen>() != null && h.Top<GameplayScreen>().ai != null
-                && h.Top<GameplayScreen>().ai.EnemiesToUpdate.Count > 0, 900);
-            return h.Top<GameplayScreen>();
-        }
-
         static void WaitUntil(GameHarness h, Func<bool> done, int frames)
         {
             for (int i = 0; i < frames && !done(); i++)
@@ -68,7 +59,7 @@ namespace PhysCoop.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                GameplayScreen g = StartMap(h);
+                GameplayScreen g = MapPlay.ToWave1(h);
                 Assert.Equal(4, g.Level.RoomList.Count);
                 WaitUntil(h, () => Shown(h, "Wave 1"), 300);
 
@@ -96,7 +87,7 @@ namespace PhysCoop.Tests
                 try
                 {
                     Guide.SimulateTrialMode = false;
-                    GameplayScreen g = StartMap(h);
+                    GameplayScreen g = MapPlay.ToWave1(h);
                     ClearWaves(h, g, 1, 5);
                     WaitUntil(h, () => h.Top<MapCompletedMenuScreen>() != null, 900);
                     Assert.Equal("All Waves Completed", g.stats.TitleMessage);
@@ -113,7 +104,7 @@ namespace PhysCoop.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                GameplayScreen g = StartMap(h);
+                GameplayScreen g = MapPlay.ToWave1(h);
                 EmptyHealthPool(g);
                 WaitUntil(h, () => h.Top<MapCompletedMenuScreen>() != null, 400);
                 Assert.Equal("Game Over on Wave 1/5", g.stats.TitleMessage);
@@ -130,7 +121,7 @@ namespace PhysCoop.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                GameplayScreen g = StartMap(h);
+                GameplayScreen g = MapPlay.ToWave1(h);
                 g.playerList[0].Score = 40;
                 h.ScreenManager.GameSaveInfo.StageScore[1] = 100;
                 g.DoMapEnd();
@@ -148,7 +139,7 @@ namespace PhysCoop.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                GameplayScreen g = StartMap(h);
+                GameplayScreen g = MapPlay.ToWave1(h);
                 EmptyHealthPool(g);
                 WaitUntil(h, () => h.Top<MapCompletedMenuScreen>() != null, 400);
                 h.Wait(100);
@@ -186,7 +177,7 @@ namespace PhysCoop.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                GameplayScreen g = StartMap(h);
+                GameplayScreen g = MapPlay.ToWave1(h);
                 Player player = g.playerList[0];
                 // A wave's enemies are counted by attempts; a type past its cap of instances is refused.
                 Assert.InRange(g.ai.EnemiesToUpdate.Count, g.ai.WAVEMAXENEMIES[0] - AIManager.MAXINSTANCES, g.ai.WAVEMAXENEMIES[0] + 10);
