@@ -7,11 +7,6 @@ namespace PhysCoop.Tests
 {
     public class MainMenuTests
     {
-        static string Read(GameHarness h, string file)
-        {
-            return File.ReadAllText(Path.Combine(h.SaveFolder, file));
-        }
-
         [Fact]
         public void StartGameOpensGameSetupAndCreatesSave0ThenLoadsIt()
         {
@@ -22,12 +17,12 @@ namespace PhysCoop.Tests
                 h.Wait(60);
 
                 Assert.NotNull(h.Top<GameSetupMenuScreen>());
-                Assert.Contains("<GameDifficulty>1</GameDifficulty>", Read(h, "Save0.sav"));
+                Assert.Contains("<GameDifficulty>1</GameDifficulty>", h.SavedFile("Save0.sav"));
 
                 h.Press("P1.B");
                 h.Wait(60);
                 File.WriteAllText(Path.Combine(h.SaveFolder, "Save0.sav"),
-                    Read(h, "Save0.sav").Replace("<GameDifficulty>1<", "<GameDifficulty>3<"));
+                    h.SavedFile("Save0.sav").Replace("<GameDifficulty>1<", "<GameDifficulty>3<"));
                 h.Press("P1.A");
                 h.Wait(60);
 
