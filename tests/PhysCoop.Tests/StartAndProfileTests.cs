@@ -59,7 +59,7 @@ namespace PhysCoop.Tests
                 h.Wait(60);
                 Assert.NotNull(h.Top<GameSetupMenuScreen>());
 
-                SignedInGamer.SignOut(PlayerIndex.One);
+                h.Press("P1.SignedOut");
                 h.Wait(60);
 
                 Assert.NotNull(h.Top<StartMenuScreen>());
@@ -86,7 +86,7 @@ namespace PhysCoop.Tests
                 GameplayScreen play = h.Top<GameplayScreen>();
                 Assert.Contains(play.playerList[1], play.AllCharactersInGame);
 
-                SignedInGamer.SignOut(PlayerIndex.Two);
+                h.Press("P2.SignedOut");
                 h.Wait(30);
 
                 Assert.False(h.ScreenManager.PlayerIsInGame[1]);

@@ -120,7 +120,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             pending.Enqueue(new SignedInEventArgs(gamer));
         }
 
-        /// Signs the gamer on that pad out; for tests.
+        /// Signs the gamer on that pad out, as the Guide would; the input script's P<n>.SignedOut.
         internal static void SignOut(PlayerIndex playerIndex)
         {
             SignedInGamer gamer = SignedInGamers[playerIndex];

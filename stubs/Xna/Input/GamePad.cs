@@ -2,6 +2,7 @@
 // driven by the input script).
 using System;
 using System.Collections.Generic;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Input
 {
@@ -192,7 +193,7 @@ namespace Microsoft.Xna.Framework.Input
         internal static readonly Pad[] Pads = { new Pad(), new Pad(), new Pad(), new Pad() };
         internal static readonly List<Keys> Keys = new List<Keys>();
 
-        /// Holds each control from controls[first] on: Key.Name, P1.Name, P1.LeftStick=x,y, P1.LeftTrigger=v, P1.Disconnected.
+        /// Holds each control from controls[first] on: Key.Name, P1.Name, P1.LeftStick=x,y, P1.LeftTrigger=v, P1.Disconnected, P1.SignedOut.
         internal static void Hold(string[] controls, int first)
         {
             for (int i = first; i < controls.Length; i++)
@@ -217,6 +218,7 @@ namespace Microsoft.Xna.Framework.Input
                 switch (name)
                 {
                     case "Disconnected": pad.Disconnected = true; break;
+                    case "SignedOut": SignedInGamer.SignOut((PlayerIndex)(control[1] - '1')); break;
                     case "LeftStick": pad.LeftStick = ParseVector(value); break;
                     case "RightStick": pad.RightStick = ParseVector(value); break;
                     case "LeftTrigger": pad.LeftTrigger = ParseFloat(value); break;
