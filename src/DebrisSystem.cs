@@ -116,7 +116,7 @@ namespace PhysCoop
                     if (debris.Velocity.Length() > 1.5f)
                         if (bounceSound != null)
                             screen.soundBank.PlayCue(bounceSound);
-                    debris.Velocity.Y *= -BounceFactor;
+                    debris.gravityForce *= -BounceFactor;
                     debris.Position.Y = 0.1f;
                 }
 

@@ -1099,11 +1099,11 @@ namespace PhysCoop
             float distanceLeft = moveVect.Length();
 
             float biggerVector;
-            if (moveVect.X > moveVect.Y) biggerVector = moveVect.X;
-            else biggerVector = moveVect.Y;
-            // The search box is grown by the larger component plus 10 units of margin. Rooms and
-            // characters the object could reach during this move then fall inside the cached
-            // lists.
+            if (Math.Abs(moveVect.X) > Math.Abs(moveVect.Y)) biggerVector = Math.Abs(moveVect.X);
+            else biggerVector = Math.Abs(moveVect.Y);
+            // The search box is grown by the larger component's size plus 10 units of margin.
+            // Rooms and characters the object could reach during this move then fall inside the
+            // cached lists.
             biggerVector += 10.0f;
 
             AABB2D rgAABB = new AABB2D(aabb.Min + new Vector2(-biggerVector, -biggerVector), aabb.Max + new Vector2(biggerVector, biggerVector));
@@ -1276,7 +1276,8 @@ namespace PhysCoop
                         aabb.Max.Y += resolveVect.Y;
 
                         if (bounceFactor > 0)
-                            Bounce(bounceFactor, ref moveVect, ref direction, ref distanceLeft, true, ref currentDirectionSector);
+                            Bounce(bounceFactor, ref moveVect, ref direction, ref distanceLeft,
+                                   smallestCollision.Type == AADirection.Left || smallestCollision.Type == AADirection.Right, ref currentDirectionSector);
                     }
                     else recheckForCollisions = false;
                 }
@@ -1374,12 +1375,12 @@ namespace PhysCoop
             if (segment.X == 0)
             {
                 segment.X = 0.00001f;
-                end.X = 0.00001f;
+                end.X = start.X + 0.00001f;
             }
             if (segment.Y == 0)
             {
                 segment.Y = 0.00001f;
-                end.Y = 0.00001f;
+                end.Y = start.Y + 0.00001f;
             }
             // closestHitpoint starts at the segment end. Each hit found shortens it, so later
             // tests only accept hits nearer than the best one so far. Because of this, the last

@@ -868,7 +868,7 @@ namespace PhysCoop
             ClearAllGamepadVibrations();
             
             bool addBackground = true;
-            foreach (GameScreen screen in screens)
+            foreach (GameScreen screen in screens.ToArray())
             {
                 if (screen.GetType() != typeof(BackgroundScreen))
                     screen.ExitScreen();
@@ -992,7 +992,7 @@ namespace PhysCoop
                 //If the only screen left is not a gameplay screen, go to main menu
                 if (screens.Count == 1)
                 {
-                    foreach (GameScreen screen in screens)
+                    foreach (GameScreen screen in screens.ToArray())
                         if (screen.GetType() != typeof(GameplayScreen))
                             GoToMainMenu();
                 }

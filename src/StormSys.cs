@@ -269,6 +269,7 @@ namespace PhysCoop
                     if (i >= EnemiesToUpdate.Count)
                     {
                         aiToUpdateLOSIndex = 0;
+                        count = 0;
                         break;
                     }
                     count++;

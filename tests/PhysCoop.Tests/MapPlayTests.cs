@@ -192,6 +192,22 @@ namespace PhysCoop.Tests
         }
 
         [Fact]
+        public void LineOfSightChecksGoTenEnemiesAFrameAndStartAgainAtTheFirst()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameplayScreen g = MapPlay.ToWave1(h);
+                while (g.ai.EnemiesToUpdate.Count > 25)
+                    g.ai.RemoveEnemy(g.ai.EnemiesToUpdate[0]);
+                for (int i = 0; i < 8; i++)
+                {
+                    h.Wait(1);
+                    Assert.Equal(0, Steps.Field<int>(g.ai, "aiToUpdateLOSIndex") % 10);
+                }
+            }
+        }
+
+        [Fact]
         public void PriorityQueueGivesTheLowestTotalCostFirstAndRefusesWhenEmpty()
         {
             PriorityQueue<LevelFileData.Area> queue = new PriorityQueue<LevelFileData.Area>(4, new LevelFileData.Area.LowestTotalCostComparer());

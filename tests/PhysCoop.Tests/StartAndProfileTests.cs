@@ -69,6 +69,43 @@ namespace PhysCoop.Tests
         }
 
         [Fact]
+        public void TheMainPlayerSigningOutWhileAMapLoadsReturnsToTheStartScreen()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.ToGameSetup();
+                h.Press("P1.A");
+                Assert.NotNull(h.Top<LoadingScreen>());
+                h.Press("P1.SignedOut");
+                h.Wait(60);
+
+                Assert.NotNull(h.Top<StartMenuScreen>());
+                Assert.Null(h.Top<LoadingScreen>());
+                Assert.Null(h.Top<GameplayScreen>());
+            }
+        }
+
+        [Fact]
+        public void AnotherPlayerSigningOutWithOneMenuLeftGoesToTheMainMenu()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.ToMainMenu();
+                Guide.ShowSignIn(4, false);
+                h.Wait(1);
+                MainMenuScreen menu = h.Top<MainMenuScreen>();
+                h.ScreenManager.RemoveScreen(h.Top<BackgroundScreen>());
+
+                h.Press("P2.SignedOut");
+                h.Wait(60);
+
+                Assert.NotNull(h.Top<BackgroundScreen>());
+                Assert.NotSame(menu, h.Top<MainMenuScreen>());
+                Assert.DoesNotContain(menu, h.Screens);
+            }
+        }
+
+        [Fact]
         public void AnotherPlayerSigningOutDuringPlayLeavesTheGame()
         {
             using (GameHarness h = new GameHarness())
