@@ -36,7 +36,7 @@ namespace PhysCoop
 
             Indices = new int[tmpInd.Length];
             for (int i = 0; i < tmpInd.Length; i++)
-                Indices[i] = tmpInd[i];
+                Indices[i] = (ushort)tmpInd[i];
 
             for (int i = 0; i < trafTex.Length; i++)
             {

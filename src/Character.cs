@@ -172,9 +172,6 @@ namespace PhysCoop
                 {
                     effect.Parameters["AlphaReplaceColor"].SetValue(screenManager.PlayerColors[(this as Player).index]);
                     effect.Parameters["Blink"].SetValue(DamageBlink);
-                    // The blink flag lasts one drawn frame and has to be set again each frame to
-                    // keep blinking.
-                    DamageBlink = false;
                 }
             }
             MyModel.Meshes[0].MeshParts[0].Effect = effect;
@@ -190,6 +187,9 @@ namespace PhysCoop
                 if (!shadowPass)
                 {
                     effect.Parameters["Blink"].SetValue(false);
+                    // The blink flag lasts one drawn frame and has to be set again each frame to
+                    // keep blinking.
+                    DamageBlink = false;
                     int index;
                     // Zero health always shows the first indicator; otherwise the ratio rounds up,
                     // so any health left shows at least index 1. For example, with 5 models and

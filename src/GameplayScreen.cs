@@ -351,7 +351,15 @@ namespace PhysCoop
         /// </summary>
         public override void UnloadContent()
         {
+            soundBank.Dispose();
+            waveBank.Dispose();
             audioEngine.Dispose();
+            spriteBatch.Dispose();
+            shadowDepthStencil.Dispose();
+            VisibleShadowRenderTarget.Dispose();
+            // The hidden target is already released once the hidden shadows have been drawn.
+            if (HiddenShadowRenderTarget != null)
+                HiddenShadowRenderTarget.Dispose();
             this.content.Unload();
         }
 
@@ -651,9 +659,9 @@ namespace PhysCoop
                 this.ShouldRenderHiddenShadows = false;
 
                 this.ScreenManager.GraphicsDevice.SetRenderTarget(0, this.HiddenShadowRenderTarget);
-                // The shadow targets store depth as single-precision floats, so only the depth
-                // buffer needs clearing before each pass.
-                this.ScreenManager.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
+                // The shadow targets store depth as single-precision floats. The target is cleared
+                // to white, the farthest depth, so texels that no geometry reaches cast no shadow.
+                this.ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.White, 1.0f, 0);
 
                 this.RenderWalls(this.ScreenManager.GGRes.ShadowEffect, true);
                 this.RenderStuff(this.ScreenManager.GGRes.StaticShadowEffect, true);
@@ -666,7 +674,7 @@ namespace PhysCoop
                 this.HiddenShadowRenderTarget = null;
             }
 
-            this.ScreenManager.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
+            this.ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.White, 1.0f, 0);
 
             this.RenderWalls(this.ScreenManager.GGRes.ShadowEffect, true);
             this.RenderStuff(this.ScreenManager.GGRes.StaticShadowEffect, true);

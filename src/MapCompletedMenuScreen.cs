@@ -289,7 +289,6 @@ namespace PhysCoop
             // width to the left.
             if (FirstDisplay)
             {
-                FirstDisplay = false;
                 Vector2 stringTextSize = font.MeasureString(Title);
                 Create2D_StatisticsRectBoom(LinePos - new Vector2(stringTextSize.X, 0), stringTextSize);
             }
@@ -301,13 +300,13 @@ namespace PhysCoop
             {
                 Oak.DrawLeftSideText(spriteBatch, font, stats[i], new Vector2(slotLeftX[i] + PlayerSpacing, LinePos.Y), Color.White);
 
-                // FirstDisplay was just set false, so this per-value burst never runs.
                 if (FirstDisplay)
                 {
                     Vector2 stringTextSize = font.MeasureString(stats[i]);
                     Create2D_StatisticsRectBoom(new Vector2(slotLeftX[i] + PlayerSpacing - stringTextSize.X, LinePos.Y - stringTextSize.Y), stringTextSize);
                 }
             }
+            FirstDisplay = false;
 
             LinePos.Y += font.LineSpacing;
         }
@@ -318,7 +317,6 @@ namespace PhysCoop
         {
             if (FirstDisplay)
             {
-                FirstDisplay = false;
                 Vector2 stringTextSize = font.MeasureString(Title);
                 Create2D_StatisticsRectBoom(LinePos - new Vector2(stringTextSize.X, 0), stringTextSize);
             }
@@ -327,12 +325,12 @@ namespace PhysCoop
 
             spriteBatch.DrawString(font, info, new Vector2(diagramPos.X + 32, LinePos.Y), Color.White);
 
-            // Same here: the flag was cleared above, so this burst never runs.
             if (FirstDisplay)
             {
                 Vector2 stringTextSize = font.MeasureString(info);
                 Create2D_StatisticsRectBoom(new Vector2(diagramPos.X + 32, LinePos.Y - stringTextSize.Y), stringTextSize);
             }
+            FirstDisplay = false;
 
             LinePos.Y += font.LineSpacing;
         }

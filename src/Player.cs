@@ -380,13 +380,13 @@ namespace PhysCoop
         public void IncDecScore(int amount)
         {
             Score += amount;
-            Oak.ValueIntoDigitSlots(ref ScoreDigits, Score);
             if (Score < 0) NegativeScore = true;
             else NegativeScore = false;
             // The score is clamped to plus or minus 99999, which fits the five digit slots.
             // NegativeScore tells the HUD whether to draw the minus sign.
             if (Score < -99999) Score = -99999;
             else if (Score > MAXSCORE) Score = MAXSCORE;
+            Oak.ValueIntoDigitSlots(ref ScoreDigits, Score);
         }
         public void IncStarScore()
         {
@@ -486,10 +486,10 @@ namespace PhysCoop
             Rectangle MultiplierDigitSource = new Rectangle(TotalMultiplier % 10 * 15, 1888, 15, 27);
             spriteBatch.Draw(screenManager.GGRes.t_mega, MultiplierDigitPosition + Vector2.One, MultiplierDigitSource, BlackIconColor);
             spriteBatch.Draw(screenManager.GGRes.t_mega, MultiplierDigitPosition, MultiplierDigitSource, WhiteIconColor);
-            if (ScoreMultiplier >= 10)
+            if (TotalMultiplier >= 10)
             {
                 MultiplierSignPosition.X -= 16;
-                MultiplierDigitSource.X = (int)(TotalMultiplier / 10f);
+                MultiplierDigitSource.X = (int)(TotalMultiplier / 10f) * 15;
                 spriteBatch.Draw(screenManager.GGRes.t_mega, MultiplierDigitPosition + new Vector2(-15, 1), MultiplierDigitSource, BlackIconColor);
                 spriteBatch.Draw(screenManager.GGRes.t_mega, MultiplierDigitPosition + new Vector2(-16, 0), MultiplierDigitSource, WhiteIconColor);
             }

@@ -50,7 +50,6 @@ namespace PhysCoop
       screenManager = sm;
       screen = scr;
       MyEnemyType = type;
-      SetMorale(Braveness.Medium);
       ReactionTimer = 0;
       IsAvoidingStuck = false;
       ReachGoalPosTimer = 0;
@@ -200,6 +199,8 @@ namespace PhysCoop
       }
 
       Health = MaxHealth;
+      // Set once the type has decided IsCloseCombat, which makes the morale Careless.
+      SetMorale(Braveness.Medium);
 
       // With no free space the enemy is removed and the remaining set-up is skipped.
       GameplayScreen.FreePlaceResult rslt = screen.FindFreeSpace(startArea, HalfWidth, true, false);

@@ -54,14 +54,18 @@ namespace Microsoft.Xna.Framework.Audio
         }
     }
 
-    public class WaveBank
+    public class WaveBank : IDisposable
     {
         public WaveBank(AudioEngine audioEngine, string nonStreamingWaveBankFilename)
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class SoundBank
+    public class SoundBank : IDisposable
     {
         public SoundBank(AudioEngine audioEngine, string filename)
         {
@@ -79,6 +83,10 @@ namespace Microsoft.Xna.Framework.Audio
         public void PlayCue(string name)
         {
             Played.Add(name);
+        }
+
+        public void Dispose()
+        {
         }
     }
 

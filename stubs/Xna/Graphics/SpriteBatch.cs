@@ -3,7 +3,7 @@ using System;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public class SpriteBatch
+    public class SpriteBatch : IDisposable
     {
         private readonly GraphicsDevice graphicsDevice;
 
@@ -15,6 +15,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         internal GraphicsDevice Device { get { return graphicsDevice; } }
+
+        public void Dispose()
+        {
+        }
 
         public void Begin()
         {

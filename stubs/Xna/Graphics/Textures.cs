@@ -55,7 +55,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class DepthStencilBuffer
+    public class DepthStencilBuffer : IDisposable
     {
         public DepthStencilBuffer(GraphicsDevice graphicsDevice, int width, int height, DepthFormat format)
         {
@@ -67,5 +67,9 @@ namespace Microsoft.Xna.Framework.Graphics
         internal int Width { get; private set; }
         internal int Height { get; private set; }
         internal DepthFormat Format { get; private set; }
+
+        public void Dispose()
+        {
+        }
     }
 }
