@@ -1007,19 +1007,19 @@ namespace PhysCoop
             if (shadowPass)
                 effect.Parameters["World"].SetValue(Matrix.Identity);
 
-            foreach (LevelFileData.Room de in this.roomsInCameraFrustum)
+            foreach (LevelFileData.Room room in this.roomsInCameraFrustum)
             {
                 if (!shadowPass)
-                    effect.Parameters["DamageArray"].SetValue(de.WallSectionDamageTile);
+                    effect.Parameters["DamageArray"].SetValue(room.WallSectionDamageTile);
 
                 effect.Begin();
                 effect.CurrentTechnique.Passes[0].Begin();
                 graphics.GraphicsDevice.VertexDeclaration = Level.WallVertexDeclaration;
-                graphics.GraphicsDevice.Vertices[0].SetSource(de.WallVertexBuffer, 0, WallVertexFormat.SizeInBytes);
-                graphics.GraphicsDevice.Indices = de.WallIndexBuffer;
+                graphics.GraphicsDevice.Vertices[0].SetSource(room.WallVertexBuffer, 0, WallVertexFormat.SizeInBytes);
+                graphics.GraphicsDevice.Indices = room.WallIndexBuffer;
                 // Indices are 32-bit, so the triangle count is the index buffer size / 4 / 3.
                 graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0,
-                    de.WallVertexBuffer.SizeInBytes / WallVertexFormat.SizeInBytes, 0, de.WallIndexBuffer.SizeInBytes / 4 / 3);
+                    room.WallVertexBuffer.SizeInBytes / WallVertexFormat.SizeInBytes, 0, room.WallIndexBuffer.SizeInBytes / 4 / 3);
                 effect.CurrentTechnique.Passes[0].End();
                 effect.End();
             }
@@ -1363,14 +1363,14 @@ namespace PhysCoop
             // character. The shooter is skipped so a projectile cannot hit the one who fired it.
             if (prjIndex >= 0)
             {
-                foreach (Character r in AllCharactersInGame)
+                foreach (Character ch in AllCharactersInGame)
                 {
-                    if (r == ProjectilesManager.projectiles[prjIndex].Shooter)
+                    if (ch == ProjectilesManager.projectiles[prjIndex].Shooter)
                         continue;
 
-                    if (start.PositionInsideAABB2D(r.AABB))
+                    if (start.PositionInsideAABB2D(ch.AABB))
                     {
-                        ProjectilesManager.CharacterHit(r, prjIndex);
+                        ProjectilesManager.CharacterHit(ch, prjIndex);
                         return true;
                     }
                 }
@@ -1394,7 +1394,7 @@ namespace PhysCoop
             // tests only accept hits nearer than the best one so far. Because of this, the last
             // hitWall or hitCharacter assigned is the nearest one.
             Vector2 closestHitpoint = end;
-            LevelFileData.Room movingObjectSource = null;
+            LevelFileData.Room hitWallRoom = null;
             MoveDirectionSector currentDirectionSector = UpdateDirectionSector(segment);
 
             // cache what rooms are near our AABB move area
@@ -1422,7 +1422,7 @@ namespace PhysCoop
                         {
                             hitWall = w;
                             closestHitpoint = segResult.WorldPoint;
-                            movingObjectSource = r;
+                            hitWallRoom = r;
                         }
                     }
                 }
@@ -1439,7 +1439,7 @@ namespace PhysCoop
                         {
                             hitWall = w;
                             closestHitpoint = segResult.WorldPoint;
-                            movingObjectSource = r;
+                            hitWallRoom = r;
                         }
                     }
                 }
@@ -1456,7 +1456,7 @@ namespace PhysCoop
                         {
                             hitWall = w;
                             closestHitpoint = segResult.WorldPoint;
-                            movingObjectSource = r;
+                            hitWallRoom = r;
                         }
                     }
                 }
@@ -1473,7 +1473,7 @@ namespace PhysCoop
                         {
                             hitWall = w;
                             closestHitpoint = segResult.WorldPoint;
-                            movingObjectSource = r;
+                            hitWallRoom = r;
                         }
                     }
                 }
@@ -1643,7 +1643,7 @@ namespace PhysCoop
             else
                 if (hitWall != null && ballisticWpn != null)
                 {
-                    int ySegmentIndex = 0, subIndex = 0;
+                    int sectionIndex = 0, wallSectionIndex = 0;
                     Vector3 localLocationofDamage = Vector3.Zero;
                     Vector3 globalLocationofDamage = Vector3.Zero;
 
@@ -1653,38 +1653,38 @@ namespace PhysCoop
                         // index is measured from the edge the texture starts on, and is clamped so
                         // a hit on the very end still indexes a real section. Example: a hit 70
                         // units from Max.Y gives section 2.
-                        ySegmentIndex = (int)MathHelper.Clamp((hitWall.AABB.Max.Y - closestHitpoint.Y) / 32f, 0, hitWall.WallSections.Count - 1);
-                        subIndex = hitWall.WallSections[ySegmentIndex].WallSectionIndex;
+                        sectionIndex = (int)MathHelper.Clamp((hitWall.AABB.Max.Y - closestHitpoint.Y) / 32f, 0, hitWall.WallSections.Count - 1);
+                        wallSectionIndex = hitWall.WallSections[sectionIndex].WallSectionIndex;
                         // IncreaseSectionDamage is called inside the index expression. Every wall
                         // hit therefore advances the room's damage for that section even though
                         // only the lookup result is used here.
-                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[ySegmentIndex].WallDamageYTile][movingObjectSource.IncreaseSectionDamage(subIndex)];
+                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[sectionIndex].WallDamageYTile][hitWallRoom.IncreaseSectionDamage(wallSectionIndex)];
                         // The local damage offset is given in wall space. X runs along the wall
                         // from the section start and Y runs down from the 128-unit wall top, so it
                         // is turned into world space per facing.
                         globalLocationofDamage = new Vector3(closestHitpoint.X,
                                                              128f - localLocationofDamage.Y,
-                                                             hitWall.AABB.Max.Y - ySegmentIndex * 32 - localLocationofDamage.X);
+                                                             hitWall.AABB.Max.Y - sectionIndex * 32 - localLocationofDamage.X);
                         particleEffectManager.Create_BallisticWallHit(globalLocationofDamage, new Vector3(1, 0, -0.5f + (float)rnd.NextDouble()));
                     }
                     else
                     if (hitWall.IsFacingWest)
                     {
-                        ySegmentIndex = (int)MathHelper.Clamp((closestHitpoint.Y - hitWall.AABB.Min.Y) / 32f, 0,hitWall.WallSections.Count - 1);
-                        subIndex = hitWall.WallSections[ySegmentIndex].WallSectionIndex;
-                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[ySegmentIndex].WallDamageYTile][movingObjectSource.IncreaseSectionDamage(subIndex)];
+                        sectionIndex = (int)MathHelper.Clamp((closestHitpoint.Y - hitWall.AABB.Min.Y) / 32f, 0,hitWall.WallSections.Count - 1);
+                        wallSectionIndex = hitWall.WallSections[sectionIndex].WallSectionIndex;
+                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[sectionIndex].WallDamageYTile][hitWallRoom.IncreaseSectionDamage(wallSectionIndex)];
                         globalLocationofDamage = new Vector3(closestHitpoint.X,
                                                              128f - localLocationofDamage.Y,
-                                                             hitWall.AABB.Min.Y + ySegmentIndex * 32 + localLocationofDamage.X);
+                                                             hitWall.AABB.Min.Y + sectionIndex * 32 + localLocationofDamage.X);
                         particleEffectManager.Create_BallisticWallHit(globalLocationofDamage, new Vector3(-1, 0, -0.5f + (float)rnd.NextDouble()));   
                     }
                     else
                     if (hitWall.IsFacingNorth)
                     {
-                        ySegmentIndex = (int)MathHelper.Clamp((hitWall.AABB.Max.X - closestHitpoint.X) / 32f, 0, hitWall.WallSections.Count - 1);
-                        subIndex = hitWall.WallSections[ySegmentIndex].WallSectionIndex;
-                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[ySegmentIndex].WallDamageYTile][movingObjectSource.IncreaseSectionDamage(subIndex)];
-                        globalLocationofDamage = new Vector3(hitWall.AABB.Max.X - ySegmentIndex * 32 - localLocationofDamage.X,
+                        sectionIndex = (int)MathHelper.Clamp((hitWall.AABB.Max.X - closestHitpoint.X) / 32f, 0, hitWall.WallSections.Count - 1);
+                        wallSectionIndex = hitWall.WallSections[sectionIndex].WallSectionIndex;
+                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[sectionIndex].WallDamageYTile][hitWallRoom.IncreaseSectionDamage(wallSectionIndex)];
+                        globalLocationofDamage = new Vector3(hitWall.AABB.Max.X - sectionIndex * 32 - localLocationofDamage.X,
                                                              128f - localLocationofDamage.Y,
                                                              closestHitpoint.Y);
                         particleEffectManager.Create_BallisticWallHit(globalLocationofDamage, new Vector3(-0.5f + (float)rnd.NextDouble(), 0, -1));
@@ -1692,10 +1692,10 @@ namespace PhysCoop
                     else
                     if (hitWall.IsFacingSouth)
                     {
-                        ySegmentIndex = (int)MathHelper.Clamp((closestHitpoint.X - hitWall.AABB.Min.X) / 32f, 0, hitWall.WallSections.Count - 1);
-                        subIndex = hitWall.WallSections[ySegmentIndex].WallSectionIndex;
-                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[ySegmentIndex].WallDamageYTile][movingObjectSource.IncreaseSectionDamage(subIndex)];
-                        globalLocationofDamage = new Vector3(hitWall.AABB.Min.X + ySegmentIndex * 32 + localLocationofDamage.X,
+                        sectionIndex = (int)MathHelper.Clamp((closestHitpoint.X - hitWall.AABB.Min.X) / 32f, 0, hitWall.WallSections.Count - 1);
+                        wallSectionIndex = hitWall.WallSections[sectionIndex].WallSectionIndex;
+                        localLocationofDamage = ScreenManager.GGRes.DamageInfo.LocalDamagePosition[hitWall.WallSections[sectionIndex].WallDamageYTile][hitWallRoom.IncreaseSectionDamage(wallSectionIndex)];
+                        globalLocationofDamage = new Vector3(hitWall.AABB.Min.X + sectionIndex * 32 + localLocationofDamage.X,
                                                              128f - localLocationofDamage.Y,
                                                              closestHitpoint.Y);
                         particleEffectManager.Create_BallisticWallHit(globalLocationofDamage, new Vector3(-0.5f + (float)rnd.NextDouble(), 0, 1));
@@ -1757,9 +1757,9 @@ namespace PhysCoop
                             win.IsDestroyed = true;
                             for (int i = win.StartVertex; i < win.StartVertex + 6; i++)
                             {
-                                VertexPositionTransparency var = Level.CPUWindowVertices[i];
-                                var.Transparency = 0;
-                                Level.CPUWindowVertices[i] = var;
+                                VertexPositionTransparency vertex = Level.CPUWindowVertices[i];
+                                vertex.Transparency = 0;
+                                Level.CPUWindowVertices[i] = vertex;
                             }
                             particleEffectManager.CreateWindowShatter(win.AABB, win.IsNorthSouth, segment);
                             soundBank.PlayCue("GlassBreak");
@@ -1781,9 +1781,9 @@ namespace PhysCoop
                             win.IsDestroyed = true;
                             for (int i = win.StartVertex; i < win.StartVertex + 6; i++)
                             {
-                                VertexPositionTransparency var = Level.CPUWindowVertices[i];
-                                var.Transparency = 0;
-                                Level.CPUWindowVertices[i] = var;
+                                VertexPositionTransparency vertex = Level.CPUWindowVertices[i];
+                                vertex.Transparency = 0;
+                                Level.CPUWindowVertices[i] = vertex;
                             }
                             particleEffectManager.CreateWindowShatter(win.AABB, win.IsNorthSouth, segment);
                             soundBank.PlayCue("GlassBreak");
@@ -1849,9 +1849,9 @@ namespace PhysCoop
                 {
                     // Random.Next needs a non-negative size, so a hit box whose rounded width or
                     // depth is 0 always lands on its Min edge.
-                    int i = (int)hitA.AABB.Min.X + rnd.Next((int)(hitA.AABB.Max.X - hitA.AABB.Min.X));
-                    int j = (int)hitA.AABB.Min.Y + rnd.Next((int)(hitA.AABB.Max.Y - hitA.AABB.Min.Y));
-                    Vector3 particlePos = new Vector3(i, hitA.Surface, j);
+                    int x = (int)hitA.AABB.Min.X + rnd.Next((int)(hitA.AABB.Max.X - hitA.AABB.Min.X));
+                    int z = (int)hitA.AABB.Min.Y + rnd.Next((int)(hitA.AABB.Max.Y - hitA.AABB.Min.Y));
+                    Vector3 particlePos = new Vector3(x, hitA.Surface, z);
 
                     switch (hitA.HitType)
                     {
@@ -2022,9 +2022,9 @@ namespace PhysCoop
 
             byte FadeGrade = 255;
             Viewport fullViewport = ScreenManager.GraphicsDevice.Viewport;
-            Vector2 screenCenter = new Vector2(fullViewport.Width, fullViewport.Height);
+            Vector2 screenSize = new Vector2(fullViewport.Width, fullViewport.Height);
             Vector2 stringSize = ScreenManager.Font.MeasureString("Loading...");
-            Vector2 textPosition = (screenCenter - stringSize) / 2;
+            Vector2 textPosition = (screenSize - stringSize) / 2;
             textPosition.Y = fullViewport.TitleSafeArea.Bottom - 32 - this.ScreenManager.Font.LineSpacing * 1.1f;
 
             float fontWidth = this.ScreenManager.Font.MeasureString("Loading...").X;
@@ -2034,9 +2034,9 @@ namespace PhysCoop
             this.spriteBatch.DrawString(this.ScreenManager.Font, "Loading...", textPosition + Vector2.One, new Color(0, 0, 0, FadeGrade));
             this.spriteBatch.DrawString(this.ScreenManager.Font, "Loading...", textPosition, new Color(255, 255, 255, FadeGrade));
 
-            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenCenter.X / 2) - 128, fullViewport.TitleSafeArea.Bottom - 32, 256, 32), new Color(20, 25, 20, FadeGrade));
-            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenCenter.X / 2) - 128 + 2, fullViewport.TitleSafeArea.Bottom - 32 + 2, 252, 28), new Color(30, 40, 30, FadeGrade));
-            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenCenter.X / 2) - 128 + 2, fullViewport.TitleSafeArea.Bottom - 32 + 2, (int)(252 * Done), 28), new Color(73, 100, 75, FadeGrade));
+            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenSize.X / 2) - 128, fullViewport.TitleSafeArea.Bottom - 32, 256, 32), new Color(20, 25, 20, FadeGrade));
+            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenSize.X / 2) - 128 + 2, fullViewport.TitleSafeArea.Bottom - 32 + 2, 252, 28), new Color(30, 40, 30, FadeGrade));
+            this.spriteBatch.Draw(this.ScreenManager.FadeTexture, new Rectangle((int)(screenSize.X / 2) - 128 + 2, fullViewport.TitleSafeArea.Bottom - 32 + 2, (int)(252 * Done), 28), new Color(73, 100, 75, FadeGrade));
 
             spriteBatch.End();
             this.ScreenManager.GraphicsDevice.Present();
@@ -2156,8 +2156,8 @@ namespace PhysCoop
         /// </summary>
         public void CalculateLevelData_Ingame(float startPercent, float totalPercentage)
         {
-            float prcUnit01 = 0.3f * totalPercentage / Level.AreaList.Count;
-            float prcUnit02 = 0.7f * totalPercentage / Level.AreaList.Count;
+            float exitPercentPerArea = 0.3f * totalPercentage / Level.AreaList.Count;
+            float shootingPercentPerArea = 0.7f * totalPercentage / Level.AreaList.Count;
 
             #region Init Area Exits
 
@@ -2254,7 +2254,7 @@ namespace PhysCoop
                     }
                 }
 
-                startPercent += prcUnit01;
+                startPercent += exitPercentPerArea;
                 PresentLoadingBar(startPercent);
 
                 // Every area must be reachable, so an isolated area stops the load.
@@ -2276,9 +2276,9 @@ namespace PhysCoop
                 foreach (LevelFileData.Area os in Level.AreaList)
                 {
                     Vector2 p = Vector2.Zero;
-                    int cpc = 0;
+                    int visibleCorners = 0;
 
-                    bool isSolid = false;
+                    bool centerVisible = false;
 
                     float dist = Vector2.Distance(a.AABB.Center, os.AABB.Center);
 
@@ -2286,7 +2286,7 @@ namespace PhysCoop
                     // when its centre can be seen, or when at least 2 of its 4 corner points can
                     // be seen, each inset 16 units.
                     if (dist > 1500) continue;
-                    if (SpecialRayCast(a.AABB.Center, os.AABB.Center, null, -1, null)) isSolid = true;
+                    if (SpecialRayCast(a.AABB.Center, os.AABB.Center, null, -1, null)) centerVisible = true;
                     else
                     {
 
@@ -2300,11 +2300,11 @@ namespace PhysCoop
                                 case 3: p = new Vector2(os.AABB.Max.X - 16, os.AABB.Max.Y - 16); break;
                             }
                             if (SpecialRayCast(a.AABB.Center, p, null, -1, null))
-                                cpc++;
+                                visibleCorners++;
                         }
                     }
 
-                    if (isSolid || cpc >= 2)
+                    if (centerVisible || visibleCorners >= 2)
                     {
                         LevelFileData.ShootingLocation sl = new LevelFileData.ShootingLocation();
                         sl.LocationArea = os;
@@ -2318,7 +2318,7 @@ namespace PhysCoop
 
                 a.TemporaryDanger = 0;
 
-                startPercent += prcUnit02;
+                startPercent += shootingPercentPerArea;
                 PresentLoadingBar(startPercent);
             }
 
