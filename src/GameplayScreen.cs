@@ -194,9 +194,8 @@ namespace PhysCoop
             this.TransitionOnTime = TimeSpan.FromSeconds(1.5);
             this.TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
-            char c = '0';
             // Stage files are named by a three-digit ID. Example: stage 7 reads "007.xml".
-            string levelName = stageID.ToString().PadLeft(3, c);
+            string levelName = stageID.ToString().PadLeft(3, '0');
 
             XmlSerializer levelSerializer = new XmlSerializer(typeof(LevelFileData));
             FileStream fs = new FileStream(Path.Combine(StorageContainer.TitleLocation, "Content", "stages", levelName + ".xml"), FileMode.Open, FileAccess.Read);
@@ -606,7 +605,7 @@ namespace PhysCoop
             this.ScreenManager.GGRes.WallEffect.Parameters["ShadowMap"].SetValue(hiddenShadowMap);
             this.ScreenManager.GGRes.WallEffect.Parameters["camPos"].SetValue(this.camera.CamPos);
             this.ScreenManager.GGRes.WallEffect.Parameters["ShadowLightDirection"].SetValue(-this.shadowLight.InvLightDir);
-            this.ScreenManager.GGRes.WallEffect.Parameters["MaxDamageTiles"].SetValue(64);
+            this.ScreenManager.GGRes.WallEffect.Parameters["MaxDamageTiles"].SetValue(LevelFileData.MAXDAMAGETILES);
 
             this.ScreenManager.GGRes.StuffEffect.Parameters["ViewProjection"].SetValue(this.camera.ViewProjection);
             this.ScreenManager.GGRes.StuffEffect.Parameters["ShadowLightViewProjection"].SetValue(this.shadowLight.ViewProjection);
@@ -1328,8 +1327,8 @@ namespace PhysCoop
             throw new Exception("Overlap Error");
         }
         /// <summary>
-        /// Reflects the movement off a blocking surface. Every caller in this file passes x as
-        /// true, so only the X component and X direction are negated. The remaining distance is
+        /// Reflects the movement off a blocking surface. When x is true (a left or right hit) the X
+        /// component and X direction are negated, otherwise the Y ones. The remaining distance is
         /// scaled by bounceFactor, so a factor of 0.5 with 20 units left leaves 10. The sector is
         /// recomputed because the flipped vector can point into a different quadrant, and that
         /// changes which wall faces are tested next.
