@@ -38,7 +38,7 @@ namespace PhysCoop
         /// This is set the first time a pad is seen connected and is never cleared.
         /// </summary>
         public readonly bool[] GamePadWasConnected;
-        ScreenManager myScreen;
+        ScreenManager screenManager;
 
         #endregion
 
@@ -53,8 +53,8 @@ namespace PhysCoop
         public bool PressedA(int i)
         {
             //Helper to check if an A is pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyA)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyA);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyA)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyA);
         }
         /// <summary>
         /// Hold variants read only the current state, so they stay true on every frame the mapped
@@ -63,150 +63,150 @@ namespace PhysCoop
         public bool HoldA(int i)
         {
             //Helper to check if A held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyA);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyA);
         }
         public bool PressedB(int i)
         {
             //Helper to check if an B is pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyB)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyB);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyB)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyB);
         }
         public bool HoldB(int i)
         {
             //Helper to check if B held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyB);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyB);
         }
         public bool PressedX(int i)
         {
             //Helper to check if an X is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyX)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyX);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyX)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyX);
         }
         public bool HoldX(int i)
         {
             //Helper to check if X held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyX);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyX);
         }
         public bool PressedY(int i)
         {
             //Helper to check if an Y is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyY)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyY);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyY)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyY);
         }
         public bool HoldY(int i)
         {
             //Helper to check if Y held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyY);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyY);
         }
         public bool PressedLeftBumper(int i)
         {
             //Helper to check if the left bumper is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftBumper)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftBumper);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftBumper)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftBumper);
         }
         public bool HoldLeftBumper(int i)
         {
             //Helper to check if the left bumper is held down on a specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftBumper);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftBumper);
         }
         public bool PressedRightBumper(int i)
         {
             //Helper to check if the Right bumper is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightBumper)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightBumper);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightBumper)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightBumper);
         }
         public bool HoldRightBumper(int i)
         {
             //Helper to check if the Right bumper is held down on a specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightBumper);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightBumper);
         }
         public bool PressedStart(int i)
         {
             //Helper to check if a Start is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyStart)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyStart);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyStart)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyStart);
         }
         public bool HoldStart(int i)
         {
             //Helper to check if Start held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyStart);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyStart);
         }
         public bool PressedBack(int i)
         {
             //Helper to check if a Back is pressed on a specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyBack)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyBack);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyBack)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyBack);
         }
         public bool HoldBack(int i)
         {
             //Helper to check if Back held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyBack);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyBack);
         }
         public bool PressedDPadLeft(int i)
         {
             //Helper to check if left direction pad button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadLeft)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadLeft);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadLeft)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadLeft);
         }
         public bool HoldDPadLeft(int i)
         {
             //Helper to check if left direction pad button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadLeft);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadLeft);
         }
         public bool PressedDPadRight(int i)
         {
             //Helper to check if right direction pad button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadRight)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadRight);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadRight)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadRight);
         }
         public bool HoldDPadRight(int i)
         {
             //Helper to check if right direction pad button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadRight);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadRight);
         }
         public bool PressedDPadUP(int i)
         {
             //Helper to check if up direction pad button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadUp)
-               && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadUp);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadUp)
+               && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadUp);
         }
         public bool HoldDPadUp(int i)
         {
             //Helper to check if up direction pad button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadUp);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadUp);
         }
         public bool PressedDPadDown(int i)
         {
             //Helper to check if down direction pad button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadDown)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadDown);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadDown)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadDown);
         }
         public bool HoldDPadDown(int i)
         {
             //Helper to check if down direction pad button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyDPadDown);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadDown);
         }
         public bool PressedLeftStickButton(int i)
         {
             //Helper to check if left stick button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftStickButton)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
         }
         public bool HoldDLeftStickButton(int i)
         {
             //Helper to check if left stick button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
         }
         public bool PressedRightStickButton(int i)
         {
             //Helper to check if right stick button pressed on specific controller
-            return LastGamePadStates[i].IsButtonUp(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightStickButton)
-                && CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightStickButton);
+            return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton)
+                && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton);
         }
         public bool HoldDRightStickButton(int i)
         {
             //Helper to check if right stick button held down on specific controller
-            return CurrentGamePadStates[i].IsButtonDown(myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].MyRightStickButton);
+            return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton);
         }
         /// <summary>
         /// This returns the movement stick with Y negated, so pushing up gives a negative Y. When
@@ -216,17 +216,17 @@ namespace PhysCoop
         public Vector2 LeftStick(int i)
         {
             //helper to return the x,y of left stick while working the switch switch thumb sticks
-            if (!myScreen.PersonalSettings[i].SwitchThumbSticks)
+            if (!screenManager.PersonalSettings[i].SwitchThumbSticks)
             {
                 // Move dead-zone mode is read from the screen manager, so it applies to every
                 // player alike, while the stick swap above is per player.
-                if (myScreen.MoveStickDeadZoneModeCircular)
+                if (screenManager.MoveStickDeadZoneModeCircular)
                     return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.X,-CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.Y);
                 else
                     return new Vector2(CurrentGamePadStates[i].ThumbSticks.Left.X, -CurrentGamePadStates[i].ThumbSticks.Left.Y);
             }
             else
-                if (myScreen.MoveStickDeadZoneModeCircular)
+                if (screenManager.MoveStickDeadZoneModeCircular)
                     return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.X, -CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.Y);
                 else
                     return new Vector2(CurrentGamePadStates[i].ThumbSticks.Right.X, -CurrentGamePadStates[i].ThumbSticks.Right.Y);
@@ -234,47 +234,47 @@ namespace PhysCoop
         public Vector2 RightStick(int i)
         {
             //helper to return the x,y of right stick while working the switch switch thumb sticks
-            float aMod = 1;  //Mod to how quickly camera turns
-            if (myScreen.UseOptionSensitivity)
-                aMod = myScreen.PersonalSettings[i].Sensitivity / 5.0f * 2.0f;
+            float sensitivityMod = 1;  //Mod to how quickly camera turns
+            if (screenManager.UseOptionSensitivity)
+                sensitivityMod = screenManager.PersonalSettings[i].Sensitivity / 5.0f * 2.0f;
             // SwitchThumbSticks makes the physical left stick act as the look stick, mirroring
             // LeftStick. The dead-zone choice here follows LookStickDeadZoneModeCircular, a
             // screen-wide setting kept apart from the move stick's.
-            if (!myScreen.PersonalSettings[i].SwitchThumbSticks)
+            if (!screenManager.PersonalSettings[i].SwitchThumbSticks)
             {
-                if (myScreen.LookStickDeadZoneModeCircular)
+                if (screenManager.LookStickDeadZoneModeCircular)
                 {
                     // With InvertLook on, the stick vector is returned as read, so pushing up
                     // gives positive Y. Otherwise Y is negated to match LeftStick, where up is
                     // negative. Only Y changes; X is never inverted, and the multiplier applies to
                     // both axes.
-                    if (myScreen.PersonalSettings[i].InvertLook)
-                        return CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right * aMod;
+                    if (screenManager.PersonalSettings[i].InvertLook)
+                        return CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right * sensitivityMod;
                     else
-                        return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.X, -CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.Y) * aMod;
+                        return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.X, -CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Right.Y) * sensitivityMod;
                 }
                 else
                 {
-                    if (myScreen.PersonalSettings[i].InvertLook)
-                        return CurrentGamePadStates[i].ThumbSticks.Right * aMod;
+                    if (screenManager.PersonalSettings[i].InvertLook)
+                        return CurrentGamePadStates[i].ThumbSticks.Right * sensitivityMod;
                     else
-                        return new Vector2(CurrentGamePadStates[i].ThumbSticks.Right.X, -CurrentGamePadStates[i].ThumbSticks.Right.Y) * aMod;
+                        return new Vector2(CurrentGamePadStates[i].ThumbSticks.Right.X, -CurrentGamePadStates[i].ThumbSticks.Right.Y) * sensitivityMod;
                 }
             }
             else
-                if (myScreen.LookStickDeadZoneModeCircular)
+                if (screenManager.LookStickDeadZoneModeCircular)
                 {
-                    if (myScreen.PersonalSettings[i].InvertLook)
-                        return CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left * aMod;
+                    if (screenManager.PersonalSettings[i].InvertLook)
+                        return CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left * sensitivityMod;
                     else
-                        return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.X, -CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.Y) * aMod;
+                        return new Vector2(CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.X, -CurrentCircularDeadZoneGamePadStates[i].ThumbSticks.Left.Y) * sensitivityMod;
                 }
                 else
                 {
-                    if (myScreen.PersonalSettings[i].InvertLook)
-                        return CurrentGamePadStates[i].ThumbSticks.Left * aMod;
+                    if (screenManager.PersonalSettings[i].InvertLook)
+                        return CurrentGamePadStates[i].ThumbSticks.Left * sensitivityMod;
                     else
-                        return new Vector2(CurrentGamePadStates[i].ThumbSticks.Left.X, -CurrentGamePadStates[i].ThumbSticks.Left.Y) * aMod;
+                        return new Vector2(CurrentGamePadStates[i].ThumbSticks.Left.X, -CurrentGamePadStates[i].ThumbSticks.Left.Y) * sensitivityMod;
                 }
         }
         /// <summary>
@@ -284,7 +284,7 @@ namespace PhysCoop
         public float LeftTriggerCurrent(int i)
         {
             //helper to return the current value of the left trigger while taking into account switch triggers
-            if (!myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].SwitchTriggers)
+            if (!screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].SwitchTriggers)
                 return CurrentGamePadStates[i].Triggers.Left;
             else
                 return CurrentGamePadStates[i].Triggers.Right;
@@ -297,7 +297,7 @@ namespace PhysCoop
         public float LeftTriggerLast(int i)
         {
             //helper to return the previous value of the left trigger while taking into account switch triggers
-            if (!myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].SwitchTriggers)
+            if (!screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].SwitchTriggers)
                 return LastGamePadStates[i].Triggers.Left;
             else
                 return LastGamePadStates[i].Triggers.Right;
@@ -305,7 +305,7 @@ namespace PhysCoop
         public float RightTriggerCurrent(int i)
         {
             //helper to return the current value of the right trigger while taking into account switch triggers
-            if (!myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].SwitchTriggers)
+            if (!screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].SwitchTriggers)
                 return CurrentGamePadStates[i].Triggers.Right;
             else
                 return CurrentGamePadStates[i].Triggers.Left;
@@ -313,7 +313,7 @@ namespace PhysCoop
         public float RightTriggerLast(int i)
         {
             //helper to return the previous value of the right trigger while taking into account switch triggers
-            if (!myScreen.ControllerLayouts.Layouts[myScreen.PersonalSettings[i].ControllerLayout].SwitchTriggers)
+            if (!screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].SwitchTriggers)
                 return LastGamePadStates[i].Triggers.Right;
             else
                 return LastGamePadStates[i].Triggers.Left;
@@ -339,7 +339,7 @@ namespace PhysCoop
             // The manager is kept so that every helper call looks up the player's layout and
             // settings afresh. Changes to those take effect on the next query without rebuilding
             // this object.
-            myScreen = manager;
+            screenManager = manager;
         }
         #endregion
 
@@ -418,9 +418,7 @@ namespace PhysCoop
         /// <summary>
         /// Helper for checking if a key is being held down at the time of invoking.
         /// The controllingPlayer parameter specifies which player to read input for.
-        /// If this is null, it will accept input from any playerIndex. The action
-        /// is considered to be pressed if it is currently held down and was not held
-        /// last time the input helper was updated.
+        /// If this is null, it will accept input from any playerIndex.
         /// </summary>
         public bool IsKeyHeld(Keys key, PlayerIndex? controllingPlayer,
                                         out PlayerIndex playerIndex)
@@ -484,9 +482,7 @@ namespace PhysCoop
         /// <summary>
         /// Helper for checking if a button is being held down at the time of invoking.
         /// The controllingPlayer parameter specifies which player to read input for.
-        /// If this is null, it will accept input from any playerIndex. The action
-        /// is considered to be pressed if it is currently held down and was not held
-        /// last time the input helper was updated.
+        /// If this is null, it will accept input from any playerIndex.
         /// </summary>
         public bool IsButtonHeld(Buttons button, PlayerIndex? controllingPlayer,
                                            out PlayerIndex playerIndex)
