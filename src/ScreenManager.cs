@@ -1300,9 +1300,8 @@ namespace PhysCoop
 
             //Load Image
             //First setup Id
-            char f = '0';
             // The map id is padded to three digits, so id 7 loads stages\mapimages\image007.
-            string name = "stages\\mapimages\\image" + GameSaveInfo.CurrentMapId.ToString().PadLeft(3, f);
+            string name = "stages\\mapimages\\image" + GameSaveInfo.CurrentMapId.ToString().PadLeft(3, '0');
             // The compiled asset file is checked for first, so a map with no image falls back to
             // the blank texture and loading does not fail.
             if (File.Exists(Path.Combine(StorageContainer.TitleLocation, "Content\\" + name + ".xnb")))
