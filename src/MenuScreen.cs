@@ -410,10 +410,10 @@ namespace PhysCoop
                             // FindMapId turns the list position into the id used to index the
                             // saved stage scores. The score is right-aligned to the entry's image
                             // offset.
-                            Vector2 score = font.MeasureString( ScreenManager.GameSaveInfo.StageScore[ScreenManager.FindMapId( i )].ToString() );
+                            Vector2 scoreSize = font.MeasureString( ScreenManager.GameSaveInfo.StageScore[ScreenManager.FindMapId( i )].ToString() );
 
                             spriteBatch.DrawString( font, ScreenManager.GameSaveInfo.StageScore[ScreenManager.FindMapId( i )].ToString(),
-                                position + ScreenManager.MapEntryImageOffset + new Vector2( -score.X, -score.Y / 2 ),
+                                position + ScreenManager.MapEntryImageOffset + new Vector2( -scoreSize.X, -scoreSize.Y / 2 ),
                                 new Color( 255, 255, 255, TransitionAlpha ) );
                         }
                     }

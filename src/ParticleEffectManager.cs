@@ -384,27 +384,27 @@ namespace PhysCoop
         {
             float areaFactor = (float)Math.Pow(Radius * 0.1f, 2);
 
-            int count01 = (int)(0.6f * areaFactor);
-            for (int i = 0; i < count01; i++)
+            int smokeCount = (int)(0.6f * areaFactor);
+            for (int i = 0; i < smokeCount; i++)
                 screen.particleEffectManager.NormalParticleSystem.CreateParticle(
                 ParticleBehavior.ExplosionSmoke, Origin,
                 RndSphereVelocity(Radius * 0.12f, Radius * 0.22f), 0.018f, 30, 1, PTile0[(int)TexLookup.DarkSmoke]);
 
-            int count02 = (int)(1.8f * areaFactor);
-            for (int i = 0; i < count02; i++)
+            int fireballCount = (int)(1.8f * areaFactor);
+            for (int i = 0; i < fireballCount; i++)
                 screen.particleEffectManager.AdditiveParticleSystem.CreateParticle(
                 ParticleBehavior.ExplosionFireball, Origin,
                 RndSphereVelocity(Radius * 0.05f, Radius * 0.2f), 0.02f, 20, 1, PTile0[(int)TexLookup.Fire]);
 
-            int count03 = (int)(0.75f * areaFactor);
-            for (int i = 0; i < count03; i++)
+            int coreCount = (int)(0.75f * areaFactor);
+            for (int i = 0; i < coreCount; i++)
                 screen.particleEffectManager.AdditiveParticleSystem.CreateParticle
                     (ParticleBehavior.ExplosionCore, Origin, RndSphereVelocity(Radius * 0.2f, Radius * 0.55f), 0.03f, 30, 1, PTile0[(int)TexLookup.ExplosionCore]);
 
             // Cement pieces only appear once areaFactor reaches 16, that is, a Radius of at least
             // 40.
-            int count04 = (int)(areaFactor / 16f);
-            for (int i = 0; i < count04; i++)
+            int cementCount = (int)(areaFactor / 16f);
+            for (int i = 0; i < cementCount; i++)
                 NormalParticleSystem.CreateParticle
                     (ParticleBehavior.HitCementPiece, Origin, RndSphereVelocity(Radius * 0.1f, Radius * 0.2f), 0.045f, 15 + ((i + 1) * (float)rnd.NextDouble()), 1, PTile0[(int)TexLookup.CementPiece]);
 
@@ -566,24 +566,24 @@ namespace PhysCoop
         }
 
         /// <summary>
-        /// The explosion radius is 1.8 times the half width. Next(haldwidth / 3) gives no debris
+        /// The explosion radius is 1.8 times the half width. Next(halfwidth / 3) gives no debris
         /// when the half width is under 3, and it throws if the half width is negative.
         /// </summary>
-        public void CreateEnemyExplosion(Vector3 Origin, int playerIndex, int score, int haldwidth)
+        public void CreateEnemyExplosion(Vector3 Origin, int playerIndex, int score, int halfwidth)
         {
-            CreateExplosion(Origin, haldwidth * 1.8f);            
+            CreateExplosion(Origin, halfwidth * 1.8f);            
             PlayerStarEffect(Origin, playerIndex, score);
-            int pcount = rnd.Next(haldwidth / 3);
+            int pcount = rnd.Next(halfwidth / 3);
             // Size factor relative to a half width of 30. Example: a half width of 60 doubles the
             // debris scale.
-            float attr = (float)haldwidth / 30f;
+            float sizeFactor = (float)halfwidth / 30f;
             for (int j = 0; j < pcount; j++)
             {
                 bool LargePiece = rnd.NextDouble() < 0.8f;
                 var velocity = RndSphereVelocity(3, 10);
                 // Forces the debris upward, so pieces are not launched into the floor.
                 velocity.Y = Math.Abs(velocity.Y);
-                MetalPartsDebrisSystem.CreateDebris(Origin, velocity, (float)rnd.NextDouble() * 0.02f, (((float)rnd.NextDouble() * 0.1f + 0.95f) * attr), 0.008f + ((float)(rnd.NextDouble() * 0.004f)), MathHelper.ToRadians(rnd.Next(360)), (float)rnd.NextDouble() * 0.02f, true);
+                MetalPartsDebrisSystem.CreateDebris(Origin, velocity, (float)rnd.NextDouble() * 0.02f, (((float)rnd.NextDouble() * 0.1f + 0.95f) * sizeFactor), 0.008f + ((float)(rnd.NextDouble() * 0.004f)), MathHelper.ToRadians(rnd.Next(360)), (float)rnd.NextDouble() * 0.02f, true);
             }
             int sparks = rnd.Next(10);
             for (int i = 0; i < sparks; i++)
@@ -598,14 +598,14 @@ namespace PhysCoop
         public void CreateEnemyParticleExplosion(Vector3 Origin, int playerIndex, int score, int halfwidth)
         {
             PlayerStarEffect(Origin, playerIndex, score);
-            float attr = (float)halfwidth / 30f;
-            int sparks = (int)(attr * 24);
+            float sizeFactor = (float)halfwidth / 30f;
+            int sparks = (int)(sizeFactor * 24);
             for (int i = 0; i < sparks; i++)
                 activeSequences.Add(new Sequence(SequenceType.EnemyParticleExplosion, Origin,
-                    RndDirVariation(Vector3.Up, 64) * (3 + (float)rnd.NextDouble() * (6 * attr))));
+                    RndDirVariation(Vector3.Up, 64) * (3 + (float)rnd.NextDouble() * (6 * sizeFactor))));
 
-            int count03 = (int)(attr * 16);
-            for (int i = 0; i < count03; i++)
+            int splatCount = (int)(sizeFactor * 16);
+            for (int i = 0; i < splatCount; i++)
                 screen.particleEffectManager.AdditiveParticleSystem.CreateParticle
                     (ParticleBehavior.ExplosionCore, Origin, RndSphereVelocity(halfwidth * 0.35f, halfwidth * 0.45f), 0.04f, 30, 1, PTile0[(int)TexLookup.Sparkle01_BigSplat]);
         }
@@ -801,9 +801,9 @@ namespace PhysCoop
             {
                 // A speed of exactly 6 in a random horizontal direction spreads the arrival burst
                 // out into a flat ring.
-                Vector3 sphere = RndSphereVelocity(6, 6);
-                sphere.Y = 0;
-                AdditiveParticleSystem.CreateParticle(ParticleBehavior.TeleportRing, EndPosition, sphere, 0.08f, size, 1, PTile0[(int)TexLookup.TeleportRing]);
+                Vector3 velocity = RndSphereVelocity(6, 6);
+                velocity.Y = 0;
+                AdditiveParticleSystem.CreateParticle(ParticleBehavior.TeleportRing, EndPosition, velocity, 0.08f, size, 1, PTile0[(int)TexLookup.TeleportRing]);
             }
             // One ring every 20 units. Example: a 100-unit jump gives 5 rings at t = 0, 0.2 and so
             // on up to 0.8. The end point is covered by the burst. A jump shorter than 20 units
@@ -828,9 +828,9 @@ namespace PhysCoop
 
             for (int i = 0; i < 36; i++)
             {
-                Vector3 sphere = RndSphereVelocity(6, 6);
-                sphere.Y = 0;
-                AdditiveParticleSystem.CreateParticle(ParticleBehavior.TeleportRing, Target, sphere, 0.08f, size, 1, PTile0[(int)TexLookup.Sparkle01_BigSplat]);
+                Vector3 velocity = RndSphereVelocity(6, 6);
+                velocity.Y = 0;
+                AdditiveParticleSystem.CreateParticle(ParticleBehavior.TeleportRing, Target, velocity, 0.08f, size, 1, PTile0[(int)TexLookup.Sparkle01_BigSplat]);
             }
             int steps = (int)(Vector3.Distance(Origin, Target) / size);
             for (int i = 0; i < steps; i++)
@@ -876,7 +876,7 @@ namespace PhysCoop
         {
             Vector2 Pos = new Vector2(screen.GlobalHealthBar.Left, screen.GlobalHealthBar.Top);
             Vector2 Dim = new Vector2(screen.GlobalHealthBar.Width, screen.GlobalHealthBar.Height);
-            float time = 0.5f;
+            float scale = 0.5f;
             float increX = 20;
             float increY = 5;
             Vector2 healthBarCenter = Pos + (Dim * 0.5f);
@@ -884,7 +884,7 @@ namespace PhysCoop
             for (float y = Pos.Y; y < Pos.Y + Dim.Y; y += increY)
                 for (float x = Pos.X; x < Pos.X + Dim.X; x += increX)                
                     particleSystem2D.CreateParticle(new Vector2(x, y), 
-                        Vector2.Normalize(new Vector2(x,y) - healthBarCenter) * ((float)rnd.NextDouble() * 4), (float)rnd.NextDouble() * 0.02f + 0.01f, time,
+                        Vector2.Normalize(new Vector2(x,y) - healthBarCenter) * ((float)rnd.NextDouble() * 4), (float)rnd.NextDouble() * 0.02f + 0.01f, scale,
                         new Rectangle(1860,1988,56,56), new Color((byte)200, (byte)0, (byte)0), (float)(rnd.NextDouble() * Math.PI * 2),
                         new Vector2(0,0), 0.003f);
         }

@@ -31,7 +31,7 @@ namespace PhysCoop
         /// <summary>
         /// Count of live particles copied into GPUVertices by the last Update. Draw relies on it.
         /// </summary>
-        int numParticlesToUpdate = 0;
+        int numParticlesToDraw = 0;
 
         ParticleVertexFormat[] CPUVertices;
         Particle[] Particles;
@@ -51,7 +51,7 @@ namespace PhysCoop
         public void Update()
         {
             // Reset every frame, because the compaction below rebuilds GPUVertices from scratch.
-            numParticlesToUpdate = 0;
+            numParticlesToDraw = 0;
 
             for (int i = 0; i < MAXPARTICLES; i++)
             {
@@ -362,10 +362,10 @@ namespace PhysCoop
                 }
 
                 // Live particles are packed to the front of GPUVertices in slot order, so Draw can
-                // send one contiguous range of numParticlesToUpdate points. Slots past that count
+                // send one contiguous range of numParticlesToDraw points. Slots past that count
                 // may still hold stale vertices from earlier frames and must not be drawn.
-                GPUVertices[numParticlesToUpdate] = CPUVertices[i];
-                numParticlesToUpdate++;
+                GPUVertices[numParticlesToDraw] = CPUVertices[i];
+                numParticlesToDraw++;
             }
         }
 
@@ -376,14 +376,14 @@ namespace PhysCoop
         public void Draw(Effect effect, VertexDeclaration declaration)
         {
             // Skipped when nothing is live, so an empty pool never begins the effect.
-            if (numParticlesToUpdate > 0)
+            if (numParticlesToDraw > 0)
             {
                 effect.Begin();
                 effect.CurrentTechnique.Passes[0].Begin();
 
                 // The caller's vertex declaration must describe ParticleVertexFormat.
                 PhysCoop.graphics.GraphicsDevice.VertexDeclaration = declaration;
-                PhysCoop.graphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, GPUVertices, 0, numParticlesToUpdate);
+                PhysCoop.graphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, GPUVertices, 0, numParticlesToDraw);
 
                 effect.CurrentTechnique.Passes[0].End();
                 effect.End();
