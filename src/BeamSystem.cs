@@ -110,7 +110,7 @@ namespace PhysCoop
 
             // Under XNA's row-vector convention the leftmost matrix applies first: scale, then
             // rotate about Y, then translate.
-            Matrix scaling =
+            Matrix transform =
                 Matrix.CreateScale(LHWscale) *
                 Matrix.CreateRotationY(rotationY) *
                 Matrix.CreateTranslation(origin);
@@ -122,7 +122,7 @@ namespace PhysCoop
             for (j = 0; j < BEAMVERTICES; j++)
             {
                 BeamVertexFormat bvf = new BeamVertexFormat();
-                bvf.Position = Vector3.Transform(typeVertices[j].Position, scaling);
+                bvf.Position = Vector3.Transform(typeVertices[j].Position, transform);
                 bvf.TexTransp = typeVertices[j].TexTransp;
                 // The definition's transparency is always overridden by the caller's value.
                 bvf.TexTransp.Z = transparency;
@@ -137,14 +137,14 @@ namespace PhysCoop
             Matrix trans;
             Matrix scaling =                Matrix.CreateScale(LHWscale); // ABC
             Matrix circleRot =              Matrix.CreateRotationZ(spinRotation); // X
-            Matrix randRot =                Matrix.CreateRotationY(rotationY); // D
+            Matrix aimRot =                 Matrix.CreateRotationY(rotationY); // D
             Matrix position =               Matrix.CreateTranslation(origin); // E
             
             // Scale first, then spin about Z, which is the beam's length axis, then aim about Y
             // and move into place; spinning after aiming would turn the beam about the world Z
             // axis instead.
             Matrix.Multiply(ref scaling, ref circleRot, out trans); // ABC->AB
-            Matrix.Multiply(ref trans, ref randRot, out trans);
+            Matrix.Multiply(ref trans, ref aimRot, out trans);
             Matrix.Multiply(ref trans, ref position, out trans); // *E
             // transform beam into position with depth for rendering
             int start = beamIndex * BEAMVERTICES;
@@ -220,36 +220,36 @@ namespace PhysCoop
             // The trail scale is clamped to 0..1 and shortens the fins unevenly. At 0.7, fin
             // heights are 0.79, 0.58 and 0.86.
             float trailScale = MathHelper.Clamp(NonUniformScale, 0, 1);
-            float xcoo = TileX * 0.03125f + 0.001953125f;
-            float xcoo2 = TileX * 0.03125f + 0.03125f - 0.001953125f;
-            float ycoo = 1f - TileYFromBottom * 0.03125f + 0.001953125f;
-            float ymid = 1f - TileYFromBottom * 0.03125f + 0.015625f + 0.001953125f;
-            float ycoo2 = 1f - TileYFromBottom * 0.03125f + 0.03125f - 0.001953125f;
+            float xcoo = TileX * ParticleEffectManager.TILE + ParticleEffectManager.INSET;
+            float xcoo2 = TileX * ParticleEffectManager.TILE + ParticleEffectManager.TILE - ParticleEffectManager.INSET;
+            float ycoo = 1f - TileYFromBottom * ParticleEffectManager.TILE + ParticleEffectManager.INSET;
+            float ymid = 1f - TileYFromBottom * ParticleEffectManager.TILE + 0.015625f + ParticleEffectManager.INSET;
+            float ycoo2 = 1f - TileYFromBottom * ParticleEffectManager.TILE + ParticleEffectManager.TILE - ParticleEffectManager.INSET;
             List<BeamVertexFormat> returnMe = new List<BeamVertexFormat>();
 
             // Each fin is a quad in the YZ plane, from the origin out to its height and from z = 0
             // to 1, split into two triangles; edges on the axis map to the tile's middle row.
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 0f), Matrix.CreateRotationZ(MathHelper.ToRadians(0f))), 1, new Vector2(xcoo, ycoo + 0.001953125f)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 1f), Matrix.CreateRotationZ(MathHelper.ToRadians(0))), 1, new Vector2(xcoo2, ycoo + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 0f), Matrix.CreateRotationZ(MathHelper.ToRadians(0f))), 1, new Vector2(xcoo, ycoo + ParticleEffectManager.INSET)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 1f), Matrix.CreateRotationZ(MathHelper.ToRadians(0))), 1, new Vector2(xcoo2, ycoo + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 1f), Matrix.CreateRotationZ(MathHelper.ToRadians(0f))), 1, new Vector2(xcoo2, ycoo + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0f, 1f - trailScale * 0.3f, 1f), Matrix.CreateRotationZ(MathHelper.ToRadians(0f))), 1, new Vector2(xcoo2, ycoo + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 0, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(0))), 1, new Vector2(xcoo2, ymid)));
 
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 0), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo, ycoo + 0.001953125f)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo2, ycoo + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 0), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo, ycoo + ParticleEffectManager.INSET)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo2, ycoo + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo2, ycoo + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.6f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo2, ycoo + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 0, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(120))), 1, new Vector2(xcoo2, ymid)));
 
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
             // The third fin maps its outer edge to ycoo2 instead of ycoo, so it samples the other
             // half of the tile from the middle row.
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 0), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo, ycoo2 + 0.001953125f)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo2, ycoo2 + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 0), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo, ycoo2 + ParticleEffectManager.INSET)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo2, ycoo2 + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Zero, 1, new Vector2(xcoo, ymid)));
-            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo2, ycoo2 + 0.001953125f)));
+            returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 1f - trailScale * 0.2f, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo2, ycoo2 + ParticleEffectManager.INSET)));
             returnMe.Add(new BeamVertexFormat(Vector3.Transform(new Vector3(0, 0, 1), Matrix.CreateRotationZ(MathHelper.ToRadians(240))), 1, new Vector2(xcoo2, ymid)));
 
             return returnMe.ToArray();
