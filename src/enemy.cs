@@ -248,7 +248,7 @@ namespace PhysCoop
         // While the target is unseen the reaction delay is reloaded every update, so it only
         // counts down during unbroken sight. With a base of 20 an enemy waits 20 to 39 updates
         // after spotting before it may fire.
-        ReactionTimer = (int)screen.DifficultyReactionTimeBase + screen.rnd.Next((int)screen.DifficultyReactionTimeBase);
+        ReactionTimer = screen.DifficultyReactionTimeBase + screen.rnd.Next(screen.DifficultyReactionTimeBase);
         UnknownTimer++;
       }
     }
@@ -285,18 +285,18 @@ namespace PhysCoop
 
       // Being hit raises the danger of the area, which AStar and GoToAdjacentArea read to make
       // enemies avoid or leave it.
-      InArea.IncreaseDanger((int)(damage * 2000));
+      InArea.IncreaseDanger(damage * 2000);
       
       if (TargetIndex == -1)
       {
         SetTarget(player.index, true);
         // Starting from no target, the first response waits twice the base reaction time.
-        ReactionTimer = (int)screen.DifficultyReactionTimeBase * 2;
+        ReactionTimer = screen.DifficultyReactionTimeBase * 2;
       }
       else if (TargetIndex == player.index)
       {
         SetTarget(player.index, true);
-        ReactionTimer = (int)screen.DifficultyReactionTimeBase + screen.rnd.Next((int)screen.DifficultyReactionTimeBase);
+        ReactionTimer = screen.DifficultyReactionTimeBase + screen.rnd.Next(screen.DifficultyReactionTimeBase);
       }
       else if (AreaToGoTo == InArea && !IsCloseCombat)
       {
@@ -331,7 +331,7 @@ namespace PhysCoop
             // Nine shots spaced 40 degrees apart in a full ring. The 0.001 offset keeps the first
             // shot off exactly 0 radians.
             for (int i = 0; i < numOfProjectiles; i++)
-              screen.ProjectilesManager.SpawnProjectile(this, ProjectileManager.ProjectileType.E01_RedLaser, Weapon.Attr[6].Damage, Position + MountedWeapons[0].SpawnPosition, Oak.AngleToV2((float)i / (float)numOfProjectiles * MathHelper.TwoPi + 0.001f), Weapon.Attr[6].Range);
+              screen.ProjectilesManager.SpawnProjectile(this, ProjectileManager.ProjectileType.E01_RedLaser, Weapon.Attr[(int)Weapon.WeaponType.E01_RedLaser].Damage, Position + MountedWeapons[0].SpawnPosition, Oak.AngleToV2((float)i / (float)numOfProjectiles * MathHelper.TwoPi + 0.001f), Weapon.Attr[(int)Weapon.WeaponType.E01_RedLaser].Range);
             break;
         }
 
@@ -547,11 +547,11 @@ namespace PhysCoop
         }
       }
       //player colision check
-      AABB2D a = new AABB2D(Oak.V3toV2(Position) - new Vector2(HalfWidth + 6, HalfWidth + 6), Oak.V3toV2(Position) + new Vector2(HalfWidth + 6, HalfWidth + 6));
+      AABB2D attackBox = new AABB2D(Oak.V3toV2(Position) - new Vector2(HalfWidth + 6, HalfWidth + 6), Oak.V3toV2(Position) + new Vector2(HalfWidth + 6, HalfWidth + 6));
       for (int i = 0; i < 4; i++)
       {
         if (!screenManager.PlayerIsInGame[i]) continue;
-        if (Oak.IntersectAABB2DvsAABB2D(ref a, ref screen.playerList[i].AABB))
+        if (Oak.IntersectAABB2DvsAABB2D(ref attackBox, ref screen.playerList[i].AABB))
           CloseCombatDeathAttack(i);
       }
       if (ReachGoalPosTimer > ReachGoalPosTIMEOUT) DoHandleReachTimeout();
@@ -570,9 +570,9 @@ namespace PhysCoop
       {
         ExitPath.Clear();
         // Picks a random exit. With no exits nothing changes.
-        int c = screen.rnd.Next(InArea.MyExits.Count);
-        AreaToGoTo = InArea.MyExits[c].ToArea;
-        ExitPath.Push(InArea.MyExits[c]);
+        int exitIndex = screen.rnd.Next(InArea.MyExits.Count);
+        AreaToGoTo = InArea.MyExits[exitIndex].ToArea;
+        ExitPath.Push(InArea.MyExits[exitIndex]);
         nextExit = null;
       }
     }
