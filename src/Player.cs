@@ -256,22 +256,22 @@ namespace PhysCoop
                 }
             }
         }
-        public void SwitchWeapon(int index)
+        public void SwitchWeapon(int weaponIndex)
         {
             //If we already reload or fire right now, we can't switch.
             if (SelectedWeapon.ReloadTimeLeft != 0 || SelectedWeapon.FireDelayRemaining != 0) return;
 
-            if (WeaponList[index] != null)
+            if (WeaponList[weaponIndex] != null)
             {
                 if (SelectedWeapon != null)
                 {
                     SelectedWeapon.CurrentRecoilSpread = 0;
                     SelectedWeapon.BaseSpread = 0;
                 }
-                SelectedWeapon = WeaponList[index];
+                SelectedWeapon = WeaponList[weaponIndex];
                 // The HUD blinks the weapon icon and shows its name while this timer is above
                 // zero.
-                SwitchTimeLeft = 100;
+                SwitchTimeLeft = Weapon.SWITCHTIME;
                 screen.soundBank.PlayCue("SwitchWeapon");
             }
         }
@@ -288,9 +288,7 @@ namespace PhysCoop
             // this size depends on TotalVISWallVertices counting six per wall; a smaller count
             // makes the writes run past the end of the array.
             Array.Resize<VertexPosition>(ref VISVertices, NewVertexCount);
-            // Inside this method index is the vertex write cursor and hides the player slot field
-            // of the same name.
-            int index = 0;
+            int vertexIndex = 0;
             foreach (LevelFileData.Room room in screen.roomsInCameraFrustum)
             {
                 foreach (LevelFileData.Room.Wall w in room.NorthWalls)
@@ -302,61 +300,61 @@ namespace PhysCoop
                         // Walls that cannot cast a shadow from the player's side still take their
                         // six slots. All six go to one far-off point, so the triangles have zero
                         // area and draw nothing, and every slot is written.
-                        AddBogusVertices(ref index);
+                        AddBogusVertices(ref vertexIndex);
                     }
                     else
-                        AddVISVertices(new Vector2(w.AABB.Max.X, w.AABB.Min.Y), new Vector2(w.AABB.Min.X, w.AABB.Min.Y), ref index);
+                        AddVISVertices(new Vector2(w.AABB.Max.X, w.AABB.Min.Y), new Vector2(w.AABB.Min.X, w.AABB.Min.Y), ref vertexIndex);
                 }
                 foreach (LevelFileData.Room.Wall w in room.SouthWalls)
                 {
                     if (w.AABB.Max.Y > Position.Z)
                     {
-                        AddBogusVertices(ref index);
+                        AddBogusVertices(ref vertexIndex);
                     }
                     else
-                        AddVISVertices(new Vector2(w.AABB.Min.X, w.AABB.Max.Y), new Vector2(w.AABB.Max.X, w.AABB.Max.Y), ref index);
+                        AddVISVertices(new Vector2(w.AABB.Min.X, w.AABB.Max.Y), new Vector2(w.AABB.Max.X, w.AABB.Max.Y), ref vertexIndex);
                 }
                 foreach (LevelFileData.Room.Wall w in room.WestWalls)
                 {
                     if (w.AABB.Min.X < Position.X)
                     {
-                        AddBogusVertices(ref index); 
+                        AddBogusVertices(ref vertexIndex); 
                     }
                     else
-                        AddVISVertices(new Vector2(w.AABB.Min.X, w.AABB.Min.Y), new Vector2(w.AABB.Min.X, w.AABB.Max.Y), ref index);
+                        AddVISVertices(new Vector2(w.AABB.Min.X, w.AABB.Min.Y), new Vector2(w.AABB.Min.X, w.AABB.Max.Y), ref vertexIndex);
                 }
                 foreach (LevelFileData.Room.Wall w in room.EastWalls)
                 {
                     if (w.AABB.Max.X > Position.X)
                     {
-                        AddBogusVertices(ref index); 
+                        AddBogusVertices(ref vertexIndex); 
                     }
                     else
-                        AddVISVertices(new Vector2(w.AABB.Max.X, w.AABB.Max.Y), new Vector2(w.AABB.Max.X, w.AABB.Min.Y), ref index);
+                        AddVISVertices(new Vector2(w.AABB.Max.X, w.AABB.Max.Y), new Vector2(w.AABB.Max.X, w.AABB.Min.Y), ref vertexIndex);
                 }
             }
         }
-        void AddBogusVertices(ref int index)
+        void AddBogusVertices(ref int vertexIndex)
         {
             VertexPosition[] temp = VISVertices;
             for (int i = 0; i < 6; i++)
-                temp[index++].Position = new Vector3(-5000, 0, 0);
+                temp[vertexIndex++].Position = new Vector3(-5000, 0, 0);
         }
-        void AddVISVertices(Vector2 Left, Vector2 Right, ref int index)
+        void AddVISVertices(Vector2 Left, Vector2 Right, ref int vertexIndex)
         {
             VertexPosition[] temp = VISVertices;
             // Every vertex sits at height 128.
-            temp[index++].Position = new Vector3(Right.X, 128, Right.Y);
-            temp[index++].Position = new Vector3(Left.X, 128, Left.Y);
+            temp[vertexIndex++].Position = new Vector3(Right.X, 128, Right.Y);
+            temp[vertexIndex++].Position = new Vector3(Left.X, 128, Left.Y);
             // The shadow is a quad made of the wall edge and both wall ends pushed 50000 units
             // away from the player. It is drawn as two triangles, (Right, Left, StretchedLeft) and
             // (Right, StretchedLeft, StretchedRight), so the winding is the same for every wall.
             Vector2 StretchedLeft = Oak.V3toV2(Position) + (Vector2.Normalize(Left - Oak.V3toV2(Position)) * 50000);
-            temp[index++].Position = new Vector3(StretchedLeft.X, 128, StretchedLeft.Y);
-            temp[index++].Position = new Vector3(Right.X, 128, Right.Y);
-            temp[index++].Position = new Vector3(StretchedLeft.X, 128, StretchedLeft.Y);
+            temp[vertexIndex++].Position = new Vector3(StretchedLeft.X, 128, StretchedLeft.Y);
+            temp[vertexIndex++].Position = new Vector3(Right.X, 128, Right.Y);
+            temp[vertexIndex++].Position = new Vector3(StretchedLeft.X, 128, StretchedLeft.Y);
             Vector2 StretchedRight = Oak.V3toV2(Position) + (Vector2.Normalize(Right - Oak.V3toV2(Position)) * 50000);
-            temp[index++].Position = new Vector3(StretchedRight.X, 128, StretchedRight.Y);
+            temp[vertexIndex++].Position = new Vector3(StretchedRight.X, 128, StretchedRight.Y);
         }
 
         public void DrawVIS(Effect effect)
@@ -384,7 +382,7 @@ namespace PhysCoop
             else NegativeScore = false;
             // The score is clamped to plus or minus 99999, which fits the five digit slots.
             // NegativeScore tells the HUD whether to draw the minus sign.
-            if (Score < -99999) Score = -99999;
+            if (Score < -MAXSCORE) Score = -MAXSCORE;
             else if (Score > MAXSCORE) Score = MAXSCORE;
             Oak.ValueIntoDigitSlots(ref ScoreDigits, Score);
         }
@@ -526,27 +524,27 @@ namespace PhysCoop
                     WeaponBlinkShow = !WeaponBlinkShow;
                 WeaponIconTransparent.A = (byte)(WeaponBlinkShow ? 255 : 80);
                 Vector2 NamePosition = Vector2.Zero;
-                // LastAmmo is a 4 pixel gap between the panel and the weapon name, which is placed
+                // NameGap is a 4 pixel gap between the panel and the weapon name, which is placed
                 // above or below the panel depending on the corner.
-                float LastAmmo = 4;
+                float NameGap = 4;
                 float width = font.MeasureString(Weapon.Attr[(int)SelectedWeapon.WpnType].Name).X;
                 switch (index)
                 {
                     case 0://upper left
                         NamePosition.X = InterfaceDestRect.X;
-                        NamePosition.Y = InterfaceDestRect.Bottom + LastAmmo;
+                        NamePosition.Y = InterfaceDestRect.Bottom + NameGap;
                         break;
                     case 1://bottom left
                         NamePosition.X = InterfaceDestRect.X;
-                        NamePosition.Y = InterfaceDestRect.Top - LastAmmo - font.LineSpacing;
+                        NamePosition.Y = InterfaceDestRect.Top - NameGap - font.LineSpacing;
                         break;
                     case 2://upper right
                         NamePosition.X = InterfaceDestRect.Right - width;
-                        NamePosition.Y = InterfaceDestRect.Bottom + LastAmmo;
+                        NamePosition.Y = InterfaceDestRect.Bottom + NameGap;
                         break;
                     case 3://bottom right
                         NamePosition.X = InterfaceDestRect.Right - width;
-                        NamePosition.Y = InterfaceDestRect.Top - LastAmmo - font.LineSpacing;
+                        NamePosition.Y = InterfaceDestRect.Top - NameGap - font.LineSpacing;
                         break;
                 }
                 spriteBatch.DrawString(font, Weapon.Attr[(int)SelectedWeapon.WpnType].Name, NamePosition, WhiteIconColor);
