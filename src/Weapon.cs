@@ -254,19 +254,19 @@ namespace PhysCoop
             FireDelayRemaining = 0;
             ReloadTimeLeft = Attr[(int)WpnType].ReloadTime;
         }
-        public void SpawnProjectile(float TotalRecoil, Vector3 Origin)
+        public void SpawnProjectile(float TotalSpread, Vector3 Origin)
         {
             // The deviation is picked uniformly between minus and plus the total spread, so the
-            // full cone is twice TotalRecoil wide.
-            float r = MathHelper.Lerp(-TotalRecoil, TotalRecoil,
+            // full cone is twice TotalSpread wide.
+            float deviation = MathHelper.Lerp(-TotalSpread, TotalSpread,
                 (float)Shooter.screen.rnd.NextDouble());
-            Vector2 vec = Vector2.Transform(Shooter.AimDir, Matrix.CreateRotationZ(r));
+            Vector2 direction = Vector2.Transform(Shooter.AimDir, Matrix.CreateRotationZ(deviation));
             // The direction is normalized again so Range is measured in world units along the ray.
-            vec.Normalize();
+            direction.Normalize();
             if (Attr[(int)WpnType].IsBallistic)
-                Shooter.screen.SpecialRayCast(Origin.V3toV2(), Origin.V3toV2()+vec*Attr[(int)WpnType].Range, this, -1, null);
+                Shooter.screen.SpecialRayCast(Origin.V3toV2(), Origin.V3toV2()+direction*Attr[(int)WpnType].Range, this, -1, null);
             else Shooter.screen.ProjectilesManager.SpawnProjectile(this.Shooter, Attr[(int)WpnType].ProjectileSpawnType,
-                Attr[(int)WpnType].Damage, Origin, vec, Attr[(int)WpnType].Range);
+                Attr[(int)WpnType].Damage, Origin, direction, Attr[(int)WpnType].Range);
         }
         /// <summary>
         /// Fills Attr for every WeaponType; each type needs an entry here, or its index stays null.
