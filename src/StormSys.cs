@@ -205,7 +205,7 @@ namespace PhysCoop
                             // map. In trial mode the map ends once the second wave is cleared.
                             if (Wave > 5 || (Wave == 3 && Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode))
                                 screen.DoMapEnd();
-                            if (Wave == 5)
+                            if (Wave == MAXWAVES)
                                 animTextManager.AddMessage(AnimatedTextManager.AnimatedMessage.FinalWave);
                             else
                             {
@@ -354,9 +354,9 @@ namespace PhysCoop
         /// </summary>
         public void SpawnWave()
         {
-            // Despite its name, groupsLeft counts enemies. Every attempted spawn reduces it,
-            // including those refused by the type cap or a full pool.
-            int groupsLeft = WAVEMAXENEMIES[Wave - 1];
+            // Every attempted spawn reduces enemiesLeft, including those refused by the type cap
+            // or a full pool.
+            int enemiesLeft = WAVEMAXENEMIES[Wave - 1];
 
             ClosedList.Clear();
             for (int i = 0; i < screen.Level.AreaList.Count; i++)
@@ -376,10 +376,10 @@ namespace PhysCoop
 
             foreach (LevelFileData.Area a in screen.Level.AreaList)
             {
-                float x = (a.AABB.Max.X - a.AABB.Min.X);
-                float y = (a.AABB.Max.Y - a.AABB.Min.Y);
+                float sizeX = (a.AABB.Max.X - a.AABB.Min.X);
+                float sizeY = (a.AABB.Max.Y - a.AABB.Min.Y);
 
-                if (x < 65f || y < 65f)
+                if (sizeX < 65f || sizeY < 65f)
                     ClosedList.Remove(a);
             }
 
@@ -388,37 +388,37 @@ namespace PhysCoop
                 // All enemies of one group spawn around the same randomly chosen area.
                 LevelFileData.Area area = ClosedList[screen.rnd.Next(ClosedList.Count)];
 
-                // chanceLow is the percent chance of a high group. Failing that, chanceMed is the
+                // chanceHigh is the percent chance of a high group. Failing that, chanceMed is the
                 // percent chance of a medium group. In wave 3 that gives high 20%, medium 0.8 * 80
                 // = 64%, and low 16%.
-                int chanceLow = 0;
+                int chanceHigh = 0;
                 int chanceMed = 0;
                 switch (Wave)
                 {
                     case 1:
-                        chanceLow = 0;
+                        chanceHigh = 0;
                         chanceMed = 5;
                         break;
                     case 2:
-                        chanceLow = 5;
+                        chanceHigh = 5;
                         chanceMed = 20;
                         break;
                     case 3:
-                        chanceLow = 20;
+                        chanceHigh = 20;
                         chanceMed = 80;
                         break;
                     case 4:
-                        chanceLow = 50;
+                        chanceHigh = 50;
                         chanceMed = 98;
                         break;
                     case 5:
-                        chanceLow = 80;
+                        chanceHigh = 80;
                         chanceMed = 100;
                         break;
                 }
 
                 SpawnGroup group;
-                if (screen.rnd.Next(100) < chanceLow)
+                if (screen.rnd.Next(100) < chanceHigh)
                     group = spawnInfoHigh[screen.rnd.Next(spawnInfoHigh.Length)];
                 else if (screen.rnd.Next(100) < chanceMed)
                     group = spawnInfoMedium[screen.rnd.Next(spawnInfoMedium.Length)];
@@ -432,10 +432,10 @@ namespace PhysCoop
                 for (int i = 0; i < groupSize; i++)
                 {
                     SpawnNewEnemy(group.Type, area);
-                    groupsLeft--;
+                    enemiesLeft--;
                 }
 
-            } while (groupsLeft > 0);
+            } while (enemiesLeft > 0);
         }
 
         #region Instanced Types Handling
