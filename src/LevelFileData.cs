@@ -94,10 +94,10 @@ namespace PhysCoop
 				RoomPos = pos;
 				// Rooms are fixed 1024 by 1024 cells on the X/Z plane, so the 2D rectangle maps
 				// world Z onto its Y axis. The 3D box adds a height of 128.
-				RoomBoundingBox = new Rectangle((int)pos.X, (int)pos.Z, 1024, 1024);
+				RoomBoundingBox = new Rectangle((int)pos.X, (int)pos.Z, WORLDROOMSIZE, WORLDROOMSIZE);
 				// The default player start is the room's corner, not its centre.
 				RoomPlayerStart = new Vector2(RoomPos.X, RoomPos.Z);
-				BoundingBox = new BoundingBox(RoomPos, RoomPos + new Vector3(1024, 128, 1024));
+				BoundingBox = new BoundingBox(RoomPos, RoomPos + new Vector3(WORLDROOMSIZE, 128, WORLDROOMSIZE));
 			}
 
 			/// <summary>

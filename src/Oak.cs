@@ -101,7 +101,7 @@ namespace PhysCoop
         }
 
         /// <summary>
-        /// Stores a vertex position into a ushort for local room position. 0 - MapReference.RoomWidthConst
+        /// Stores a vertex position into a ushort for local room position. 0 - LevelFileData.Room.WORLDROOMSIZE
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -109,18 +109,18 @@ namespace PhysCoop
         {
             // Clamps to the 0 to 1024 room span so the ushort cast cannot wrap. 512 becomes 32767.
             if (value < 0) value = 0;
-            if (value > 1024) value = 1024;
-            return (ushort)(value / 1024 * ushort.MaxValue);
+            if (value > LevelFileData.Room.WORLDROOMSIZE) value = LevelFileData.Room.WORLDROOMSIZE;
+            return (ushort)(value / LevelFileData.Room.WORLDROOMSIZE * ushort.MaxValue);
         }
 
         public static float RoomUShortLocalPosToGlobal(float roomAxis, ushort value)
         {
             // Inverse of the packing above, offset by the room's origin along that axis.
-            return ((float)value / ushort.MaxValue * 1024) + roomAxis;
+            return ((float)value / ushort.MaxValue * LevelFileData.Room.WORLDROOMSIZE) + roomAxis;
         }
 
         /// <summary>
-        /// Stores the height of a vertex of a room as a short. 0 - MapReference.RoomHeightConst
+        /// Stores the height of a vertex of a room as a short. 0 - 1024
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>

@@ -106,7 +106,7 @@ namespace PhysCoop
                 }
 
                 if (p.IsActive)
-                    for (int i = 0; i < 4; ++i)
+                    for (int i = 0; i < GameLimits.MaxPlayers; ++i)
                         if (Oak.IntersectAABB2DvsAABB2D(ref p.AABB, ref screen.playerList[i].AABB))
                         {
                             PickupEvent(p, i);

@@ -19,14 +19,14 @@ namespace PhysCoop
 		public int TotalScore = 0;
 		public string TotalScoreString;
 		public bool f_TotalScore = true;
-		public int[] PlayerScore = new int[4];
-		public string[] PlayerScoreString = new string[4];
+		public int[] PlayerScore = new int[GameLimits.MaxPlayers];
+		public string[] PlayerScoreString = new string[GameLimits.MaxPlayers];
 		public bool f_PlayerScore = true;
-		public int[] EnemiesDestroyed = new int[4];
-		public string[] EnemiesDestroyedString = new string[4];
+		public int[] EnemiesDestroyed = new int[GameLimits.MaxPlayers];
+		public string[] EnemiesDestroyedString = new string[GameLimits.MaxPlayers];
 		public bool f_EnemiesDestroyed = true;
-		public int[] FriendlyFire = new int[4];
-		public string[] FriendlyFireString = new string[4];
+		public int[] FriendlyFire = new int[GameLimits.MaxPlayers];
+		public string[] FriendlyFireString = new string[GameLimits.MaxPlayers];
 		public bool f_FriendlyFire = true;
 
 		public const string LastHiscoreTitle = "Current Hiscore";
@@ -44,7 +44,7 @@ namespace PhysCoop
 			LastHiScoreString = LastHiScore.ToString();
 			TotalScoreString = TotalScore.ToString();
 
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < GameLimits.MaxPlayers; i++)
 			{
 				PlayerScoreString[i] = PlayerScore[i].ToString();
 				EnemiesDestroyedString[i] = EnemiesDestroyed[i].ToString();
