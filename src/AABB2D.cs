@@ -49,7 +49,7 @@ namespace PhysCoop
 
         public SegmentHitResult(bool hit, Vector2 pos)
         {
-            Hit = hit;;
+            Hit = hit;
             WorldPoint = pos;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.Input;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -146,24 +145,24 @@ namespace PhysCoop
         public ControllerLayouts()
         {
             // The only layout added here maps every button to itself.
-            LayoutVariant var = new LayoutVariant();
-            var.SwitchTriggers = false;
-            var.Name = "Default Controls";
-            var.MyA = Buttons.A;
-            var.MyB = Buttons.B;
-            var.MyX = Buttons.X;
-            var.MyY = Buttons.Y;
-            var.MyStart = Buttons.Start;
-            var.MyBack = Buttons.Back;
-            var.MyLeftBumper = Buttons.LeftShoulder;
-            var.MyRightBumper = Buttons.RightShoulder;
-            var.MyLeftStickButton = Buttons.LeftStick;
-            var.MyRightStickButton = Buttons.RightStick;
-            var.MyDPadLeft = Buttons.DPadLeft;
-            var.MyDPadRight = Buttons.DPadRight;
-            var.MyDPadUp = Buttons.DPadUp;
-            var.MyDPadDown = Buttons.DPadDown;
-            Layouts.Add(var);
+            LayoutVariant layout = new LayoutVariant();
+            layout.SwitchTriggers = false;
+            layout.Name = "Default Controls";
+            layout.MyA = Buttons.A;
+            layout.MyB = Buttons.B;
+            layout.MyX = Buttons.X;
+            layout.MyY = Buttons.Y;
+            layout.MyStart = Buttons.Start;
+            layout.MyBack = Buttons.Back;
+            layout.MyLeftBumper = Buttons.LeftShoulder;
+            layout.MyRightBumper = Buttons.RightShoulder;
+            layout.MyLeftStickButton = Buttons.LeftStick;
+            layout.MyRightStickButton = Buttons.RightStick;
+            layout.MyDPadLeft = Buttons.DPadLeft;
+            layout.MyDPadRight = Buttons.DPadRight;
+            layout.MyDPadUp = Buttons.DPadUp;
+            layout.MyDPadDown = Buttons.DPadDown;
+            Layouts.Add(layout);
         }
     }
 }

@@ -85,17 +85,17 @@ namespace PhysCoop
 
             // Height is dropped so spread is measured on the ground plane only.
             goal.Y = 0;
-            float mx = 0; // max distance
-            float d2 = 0; // current distance
+            float maxDistance = 0;
+            float distance = 0;
             foreach (Vector3 pos in Targets)
             {
-                d2 = Vector3.Distance(pos, goal);
-                if (d2 > mx) mx = d2;
+                distance = Vector3.Distance(pos, goal);
+                if (distance > maxDistance) maxDistance = distance;
             }
 
             // Height grows one unit per unit of spread over a base of 1600, never below the manual
             // Zoom and never above 2500. Example: spread 500 with Zoom 1900 gives 2100.
-            goalHeight = MathHelper.Clamp(mx * heightRatio + minHeight, MathHelper.Max(Zoom, minHeight), maxHeight);
+            goalHeight = MathHelper.Clamp(maxDistance * heightRatio + minHeight, MathHelper.Max(Zoom, minHeight), maxHeight);
 
             // Move camera
             float insetX = goalHeight * camPosInsetHeightRatioX;
