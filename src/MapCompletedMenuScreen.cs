@@ -73,8 +73,7 @@ namespace PhysCoop
             int currentMapId = ScreenManager.GameSaveInfo.CurrentMapId;
             int currentEntryID = ScreenManager.FindMapListIndex(currentMapId);
                 
-            // Nowhere to advance when this is the last map in the list, or when the map was not
-            // found if FindMapListIndex returns -1 for that case.
+            // Nowhere to advance when this is the last map in the list.
             if (currentEntryID >= ScreenManager.MapsContainer.Maps.Count - 1)
                 NeedToGoBack = true;
 
@@ -102,7 +101,7 @@ namespace PhysCoop
                 ScreenManager.NewMapSelected(currentEntryID + 1);
                 ScreenManager.SwitchToInGameMusic();
 
-                LoadingScreen.Load(ScreenManager, true, (PlayerIndex?)e.PlayerIndex,
+                LoadingScreen.Load(ScreenManager, true, e.PlayerIndex,
                                new GameplayScreen(ScreenManager.GameSaveInfo.CurrentMapId));
             }
         }
@@ -130,7 +129,7 @@ namespace PhysCoop
 
             // Restart loads the same map id; the second argument is false here but true on the
             // next-map path.
-            LoadingScreen.Load(ScreenManager, false, (PlayerIndex?)playerIndex,
+            LoadingScreen.Load(ScreenManager, false, playerIndex,
                                new GameplayScreen(ScreenManager.GameSaveInfo.CurrentMapId));
         }
 
@@ -242,30 +241,30 @@ namespace PhysCoop
 
             // Passed by ref through each row helper, so every drawn row pushes the next one down
             // by one line.
-            Vector2 nowDrawPost = DiagramPos;
+            Vector2 nowDrawPos = DiagramPos;
 
             // Display hit statistics
             if (GenericTimer >= 30) //first
-                DrawPlayerStatsLine(@"Player Score", stats.PlayerScoreString, ref stats.f_PlayerScore, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPost);
+                DrawPlayerStatsLine(@"Player Score", stats.PlayerScoreString, ref stats.f_PlayerScore, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPos);
             
 
             if (GenericTimer >= 60) //second
-                DrawPlayerStatsLine(@"Enemies Destroyed", stats.EnemiesDestroyedString, ref stats.f_EnemiesDestroyed, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPost);
+                DrawPlayerStatsLine(@"Enemies Destroyed", stats.EnemiesDestroyedString, ref stats.f_EnemiesDestroyed, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPos);
                 
 
             if (GenericTimer >= 90) //next
-                DrawPlayerStatsLine(@"Friendly Fire", stats.FriendlyFireString, ref stats.f_FriendlyFire, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPost);
+                DrawPlayerStatsLine(@"Friendly Fire", stats.FriendlyFireString, ref stats.f_FriendlyFire, spriteBatch, font, DiagramPos, slotLefts, 128.0f, ref nowDrawPos);
 
 
             // One blank line between the per-player rows and the totals.
-            nowDrawPost.Y += font.LineSpacing;
+            nowDrawPos.Y += font.LineSpacing;
 
             if (GenericTimer >= 130)
-                DrawInfoLine(@"Total Score", stats.TotalScoreString, ref stats.f_TotalScore, spriteBatch, font, DiagramPos, ref nowDrawPost);
+                DrawInfoLine(@"Total Score", stats.TotalScoreString, ref stats.f_TotalScore, spriteBatch, font, DiagramPos, ref nowDrawPos);
                 
 
             if (GenericTimer >= 160)
-                DrawInfoLine(@"Current Hiscore", stats.LastHiScoreString, ref stats.f_LastHiscore, spriteBatch, font, DiagramPos, ref nowDrawPost);
+                DrawInfoLine(@"Current Hiscore", stats.LastHiScoreString, ref stats.f_LastHiscore, spriteBatch, font, DiagramPos, ref nowDrawPos);
                 
 
             if (stats.TotalScore > stats.LastHiScore)
@@ -281,7 +280,7 @@ namespace PhysCoop
         /// The f_ flags start true and are cleared here, so each row's burst fires only on its
         /// first drawn frame.
         /// </summary>
-        private void DrawPlayerStatsLine(string Title, string[] stats, ref bool FirstDisplay,
+        private void DrawPlayerStatsLine(string Title, string[] playerStats, ref bool FirstDisplay,
                                          SpriteBatch spriteBatch, SpriteFont font, Vector2 DiagramPos, float[] slotLeftX, float PlayerSpacing,
                                          ref Vector2 LinePos)
         {
@@ -298,11 +297,11 @@ namespace PhysCoop
             // append player stats
             for (int i = 0; i < 4; i++)
             {
-                Oak.DrawLeftSideText(spriteBatch, font, stats[i], new Vector2(slotLeftX[i] + PlayerSpacing, LinePos.Y), Color.White);
+                Oak.DrawLeftSideText(spriteBatch, font, playerStats[i], new Vector2(slotLeftX[i] + PlayerSpacing, LinePos.Y), Color.White);
 
                 if (FirstDisplay)
                 {
-                    Vector2 stringTextSize = font.MeasureString(stats[i]);
+                    Vector2 stringTextSize = font.MeasureString(playerStats[i]);
                     Create2D_StatisticsRectBoom(new Vector2(slotLeftX[i] + PlayerSpacing - stringTextSize.X, LinePos.Y - stringTextSize.Y), stringTextSize);
                 }
             }
@@ -341,19 +340,19 @@ namespace PhysCoop
         /// </summary>
         public void Create2D_StatisticsRectBoom(Vector2 TopLeft, Vector2 WidthHeight)
         {
-            float YieldTime = 0.3f;
-            float YieldSpeed = 20.0f;
+            float InitialScale = 0.3f;
+            float SpaceBetweenColumns = 20.0f;
             float SpaceBetweenRaws = 5f;
 
             Vector2 Center = TopLeft + WidthHeight * 0.5f;
 
             for (float i = TopLeft.Y; i < TopLeft.Y + WidthHeight.Y; i += SpaceBetweenRaws)
-                for (float j = TopLeft.X; j < TopLeft.X + WidthHeight.X; j += YieldSpeed)
+                for (float j = TopLeft.X; j < TopLeft.X + WidthHeight.X; j += SpaceBetweenColumns)
                     particleSystem2D.CreateParticle(new Vector2(j, i),
                                                     Vector2.Normalize(new Vector2(
                                                         j, i) - Center) * ((float)rnd.NextDouble() * 4f),
-                                                    (float)rnd.NextDouble() * 0.015f + 0.01f, YieldTime, new Rectangle(1604, 1988, 56, 56), Color.PowderBlue,
-                                                    (float)rnd.NextDouble() * 6.2831855f, Vector2.Zero, 0.002f);
+                                                    (float)rnd.NextDouble() * 0.015f + 0.01f, InitialScale, new Rectangle(1604, 1988, 56, 56), Color.PowderBlue,
+                                                    (float)rnd.NextDouble() * MathHelper.TwoPi, Vector2.Zero, 0.002f);
         }
     }
 }

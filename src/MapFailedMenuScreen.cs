@@ -50,7 +50,7 @@ namespace PhysCoop
             ScreenManager.MenuSoundBank.PlayCue("Menu_Select");
 
             // Reloads the current map id, which is unchanged after a loss.
-            LoadingScreen.Load(ScreenManager, true, (PlayerIndex?)e.PlayerIndex,
+            LoadingScreen.Load(ScreenManager, true, e.PlayerIndex,
                                new GameplayScreen(ScreenManager.GameSaveInfo.CurrentMapId));
         }
 

@@ -63,14 +63,14 @@ namespace PhysCoop
 
             // Start position puts the title fully above the visible area: its own height plus the
             // title-safe top margin above zero.
-            float TitleBottomFinalPos_Y = -ScreenManager.TitleImage.Height - viewport.TitleSafeArea.Top;
+            float TitleTopPos_Y = -ScreenManager.TitleImage.Height - viewport.TitleSafeArea.Top;
 
             // Smoothly scroll the headline towards its current position.
             float TitleLocationPercentage = MathHelper.Clamp(GenericTimer / 30.0f, 0, 1);
 
             // Over 30 frames the title slides down by that same distance and ends with its top at
             // y = 0; at frame 15 it is halfway.
-            TitleBottomFinalPos_Y += TitleLocationPercentage * (ScreenManager.TitleImage.Height + viewport.TitleSafeArea.Top);
+            TitleTopPos_Y += TitleLocationPercentage * (ScreenManager.TitleImage.Height + viewport.TitleSafeArea.Top);
 
             // The burst fires once, on the frame the slide first reaches 100%.
             if (!spawnedEffects)
@@ -81,7 +81,7 @@ namespace PhysCoop
                     // Create "Killer Stars"
 
                     Vector2 topLeft = new Vector2(viewport.TitleSafeArea.Center.X - ScreenManager.TitleImage.Width / 2f,
-                                                  TitleBottomFinalPos_Y +
+                                                  TitleTopPos_Y +
                                                   ScreenManager.TitleImage.Height * 0.2f +
                                                   viewport.TitleSafeArea.Top);
                     // The burst covers the whole title texture, with the top edge moved down by
@@ -102,13 +102,13 @@ namespace PhysCoop
                                                                                      (float)ScreenManager.Rnd.NextDouble() * 0.03f + 0.02f,
                                                                                      0.5f, new Rectangle(1476, 1988, 56, 56),
                                                                                      new Color(200, 250, 200, 20),
-                                                                                     (float)ScreenManager.Rnd.NextDouble() * 6.2831855f,
+                                                                                     (float)ScreenManager.Rnd.NextDouble() * MathHelper.TwoPi,
                                                                                      Vector2.Zero, 0.003f);
                 }
 
             // Written back every frame, because other code reads the title position from the
             // screen manager.
-            ScreenManager.TitleImage_CenterX_TopY_Pos.Y = TitleBottomFinalPos_Y;
+            ScreenManager.TitleImage_CenterX_TopY_Pos.Y = TitleTopPos_Y;
         }
     }
 }
