@@ -22,9 +22,9 @@ namespace PhysCoop
 
             // A single blank entry gives the menu something to hold. Selecting it does nothing, so
             // the screen closes through OnCancel.
-            MenuEntry entry1 = new MenuEntry("", false, false, false);
-            entry1.Selected += HiddenMenuEntrySelected;
-            MenuEntries.Add(entry1);
+            MenuEntry hiddenMenuEntry = new MenuEntry("", false, false, false);
+            hiddenMenuEntry.Selected += HiddenMenuEntrySelected;
+            MenuEntries.Add(hiddenMenuEntry);
 
             infoEntryList = new List<InfoEntry>();
             infoEntryList.Add(new InfoEntry("\u0097 Back", false));

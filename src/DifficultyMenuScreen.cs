@@ -12,21 +12,18 @@ namespace PhysCoop
         {
             IsPopup = true;
 
-            // Variable names lag the labels by one step: the "normal" variable shows "Easy",
-            // "hard" shows "Normal" and "insane" shows "Hard". Go by the label and the stored
-            // value, not the name.
-            MenuEntry normalDifficultyMenuEntry = new MenuEntry("Easy", false, false, false);
-            MenuEntry hardDifficultyMenuEntry = new MenuEntry("Normal", false, false, false);
-            MenuEntry insaneDifficulty = new MenuEntry("Hard", false, false, false);
+            MenuEntry easyDifficultyMenuEntry = new MenuEntry("Easy", false, false, false);
+            MenuEntry normalDifficultyMenuEntry = new MenuEntry("Normal", false, false, false);
+            MenuEntry hardDifficultyMenuEntry = new MenuEntry("Hard", false, false, false);
 
+            easyDifficultyMenuEntry.Selected += EasyMenuEntrySelected;
             normalDifficultyMenuEntry.Selected += NormalMenuEntrySelected;
             hardDifficultyMenuEntry.Selected += HardMenuEntrySelected;
-            insaneDifficulty.Selected += InsaneMenuEntrySelected;
 
             // Add order sets the on-screen order, top to bottom: Easy, Normal, Hard.
+            MenuEntries.Add(easyDifficultyMenuEntry);
             MenuEntries.Add(normalDifficultyMenuEntry);
             MenuEntries.Add(hardDifficultyMenuEntry);
-            MenuEntries.Add(insaneDifficulty);
 
             infoEntryList = new System.Collections.Generic.List<InfoEntry>();
             infoEntryList.Add(new InfoEntry("\u0096 Select", false));
@@ -39,13 +36,24 @@ namespace PhysCoop
         /// Easy stores difficulty 0; all three handlers start the same GameplayScreen(1) and differ
         /// only in the stored value.
         /// </summary>
-        void NormalMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        void EasyMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             this.ScreenManager.SwitchToInGameMusic();
 
             // Difficulty is written before the load is queued so the new gameplay screen can read
             // it from the save info.
-            this.ScreenManager.GameSaveInfo.GameDifficulty = 0;
+            this.ScreenManager.GameSaveInfo.GameDifficulty = (int)ScreenManager.GameDifficulty.Easy;
+            LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new GameplayScreen(1));
+
+            this.ScreenManager.MenuSoundBank.PlayCue("Menu_Select");
+        }
+
+        void NormalMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            this.ScreenManager.SwitchToInGameMusic();
+
+            // Normal stores difficulty 1.
+            this.ScreenManager.GameSaveInfo.GameDifficulty = (int)ScreenManager.GameDifficulty.Normal;
             LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new GameplayScreen(1));
 
             this.ScreenManager.MenuSoundBank.PlayCue("Menu_Select");
@@ -55,19 +63,8 @@ namespace PhysCoop
         {
             this.ScreenManager.SwitchToInGameMusic();
 
-            // Normal stores difficulty 1.
-            this.ScreenManager.GameSaveInfo.GameDifficulty = 1;
-            LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new GameplayScreen(1));
-
-            this.ScreenManager.MenuSoundBank.PlayCue("Menu_Select");
-        }
-
-        void InsaneMenuEntrySelected(object sender, PlayerIndexEventArgs e)
-        {
-            this.ScreenManager.SwitchToInGameMusic();
-
             // Hard stores difficulty 2.
-            this.ScreenManager.GameSaveInfo.GameDifficulty = 2;
+            this.ScreenManager.GameSaveInfo.GameDifficulty = (int)ScreenManager.GameDifficulty.Hard;
             LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new GameplayScreen(1));
 
             this.ScreenManager.MenuSoundBank.PlayCue("Menu_Select");

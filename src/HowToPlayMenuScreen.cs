@@ -40,11 +40,11 @@ namespace PhysCoop
                 drawControllerLayout = true;
 
             //create an empty menu so we can hook changing pages like a menu
-            MenuEntry entry1 = new MenuEntry("", false, false, false);
+            MenuEntry hiddenMenuEntry = new MenuEntry("", false, false, false);
             // The hidden entry only exists so left and right can be hooked like menu changes.
-            entry1.SelectRight += HiddenMenuEntrySelectRight;
-            entry1.SelectLeft += HiddenMenuEntrySelectLeft;
-            MenuEntries.Add(entry1);
+            hiddenMenuEntry.SelectRight += HiddenMenuEntrySelectRight;
+            hiddenMenuEntry.SelectLeft += HiddenMenuEntrySelectLeft;
+            MenuEntries.Add(hiddenMenuEntry);
 
             infoEntryList = new List<InfoEntry>();
             infoEntryList.Add(new InfoEntry("£ Change Page", false));

@@ -27,10 +27,10 @@ namespace PhysCoop
 
         #region Initialization
 
-        public PlayerSettingsMenuScreen(ScreenManager sm, PlayerIndex e) : base("Player Settings")
+        public PlayerSettingsMenuScreen(ScreenManager sm, PlayerIndex playerIndex) : base("Player Settings")
         {
             IsPopup = true;
-            playerIndex = e;
+            this.playerIndex = playerIndex;
             ScreenManager = sm;
 
             // Create our menu entries.
