@@ -17,7 +17,7 @@ namespace PhysCoop
         {
             public int ModelIndex;
             public Vector2 Velocity;
-            public float gravityForce;
+            public float VerticalSpeed;
             public Vector3 Position;
             public float Facing;
             public float FacingSpin;
@@ -66,7 +66,7 @@ namespace PhysCoop
             // Ground-plane motion is X and Z, stored as Velocity.X/Y. The incoming Y becomes
             // vertical speed.
             debris.Velocity.Y = velocity.Z;
-            debris.gravityForce = velocity.Y;
+            debris.VerticalSpeed = velocity.Y;
             debris.Facing = facingAngle;
             debris.FacingSpin = facingSpin;
             debris.DirectionalRotation = directionalRotation;
@@ -98,9 +98,9 @@ namespace PhysCoop
                 debris.Velocity.X *= AirResistance;
                 debris.Velocity.Y *= AirResistance;
                 // Gravity reduces vertical speed first, then that speed moves the height.
-                debris.gravityForce -= Gravity;
+                debris.VerticalSpeed -= Gravity;
                 debris.FacingSpin *= 0.92f;
-                debris.Position.Y += debris.gravityForce;
+                debris.Position.Y += debris.VerticalSpeed;
 
                 // MoveObject works on the fields of the local copy, which is why the write-back
                 // below is needed.
@@ -116,7 +116,7 @@ namespace PhysCoop
                     if (debris.Velocity.Length() > 1.5f)
                         if (bounceSound != null)
                             screen.soundBank.PlayCue(bounceSound);
-                    debris.gravityForce *= -BounceFactor;
+                    debris.VerticalSpeed *= -BounceFactor;
                     debris.Position.Y = 0.1f;
                 }
 
@@ -128,7 +128,7 @@ namespace PhysCoop
                 scaleMat = Matrix.CreateScale(debris.Scale);
                 facingMat = Matrix.CreateRotationY(debris.Facing);
                 Matrix.Multiply(ref scaleMat, ref facingMat, out scaleMat);
-                rotationMat = Matrix.CreateFromAxisAngle(Vector3.Cross(new Vector3(debris.Velocity.X, debris.gravityForce, debris.Velocity.Y), Vector3.Up), debris.TotalDirectionalRotation);
+                rotationMat = Matrix.CreateFromAxisAngle(Vector3.Cross(new Vector3(debris.Velocity.X, debris.VerticalSpeed, debris.Velocity.Y), Vector3.Up), debris.TotalDirectionalRotation);
                 Matrix.Multiply(ref scaleMat, ref rotationMat, out scaleMat);
                 posMat = Matrix.CreateTranslation(debris.Position);
                 Matrix.Multiply(ref scaleMat, ref posMat, out scaleMat);

@@ -164,7 +164,7 @@ namespace PhysCoop
             //Helper to check if right direction pad button held down on specific controller
             return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadRight);
         }
-        public bool PressedDPadUP(int i)
+        public bool PressedDPadUp(int i)
         {
             //Helper to check if up direction pad button pressed on specific controller
             return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyDPadUp)
@@ -192,7 +192,7 @@ namespace PhysCoop
             return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton)
                 && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
         }
-        public bool HoldDLeftStickButton(int i)
+        public bool HoldLeftStickButton(int i)
         {
             //Helper to check if left stick button held down on specific controller
             return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyLeftStickButton);
@@ -203,7 +203,7 @@ namespace PhysCoop
             return LastGamePadStates[i].IsButtonUp(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton)
                 && CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton);
         }
-        public bool HoldDRightStickButton(int i)
+        public bool HoldRightStickButton(int i)
         {
             //Helper to check if right stick button held down on specific controller
             return CurrentGamePadStates[i].IsButtonDown(screenManager.ControllerLayouts.Layouts[screenManager.PersonalSettings[i].ControllerLayout].MyRightStickButton);

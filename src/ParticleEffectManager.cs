@@ -737,7 +737,7 @@ namespace PhysCoop
             int count = 8;
             for (int i = 0; i < count; i++)
             {
-                screen.ProjectilesManager.SpawnProjectile(shooter, ProjectileManager.ProjectileType.E03_YellowArchLaser, Weapon.Attr[8].Damage, Origin, Oak.AngleToV2(((i / (float)(count)) * MathHelper.TwoPi) + 0.001f), Weapon.Attr[8].Range);
+                screen.ProjectilesManager.SpawnProjectile(shooter, ProjectileManager.ProjectileType.E03_YellowArchLaser, Weapon.Attr[(int)Weapon.WeaponType.E03_YellowArchLaser].Damage, Origin, Oak.AngleToV2(((i / (float)(count)) * MathHelper.TwoPi) + 0.001f), Weapon.Attr[(int)Weapon.WeaponType.E03_YellowArchLaser].Range);
             }
         }
 

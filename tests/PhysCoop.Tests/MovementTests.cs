@@ -60,7 +60,7 @@ namespace PhysCoop.Tests
                 h.Wait(1);
 
                 DebrisSystem.CPUDebris shell = Steps.Field<List<DebrisSystem.CPUDebris>>(shells, "debrisList").Single(d => Math.Abs(d.Position.X - 300) < 1);
-                Assert.True(shell.gravityForce > 0, "vertical speed " + shell.gravityForce);
+                Assert.True(shell.VerticalSpeed > 0, "vertical speed " + shell.VerticalSpeed);
                 Assert.True(shell.Velocity.Y > 0, "ground speed " + shell.Velocity);
             }
         }
