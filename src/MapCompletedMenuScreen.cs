@@ -214,13 +214,13 @@ namespace PhysCoop
             Vector2 DiagramPos = new Vector2(viewport.TitleSafeArea.Center.X - 180, viewport.TitleSafeArea.Center.Y - 128);
 
             // Draw player statistics
-            float[] slotLefts = new float[4];
+            float[] slotLefts = new float[GameLimits.MaxPlayers];
             // Four player columns 128 pixels apart, starting 180 pixels left of center, plus a 5
             // pixel inset.
-            for (int i = 0; i < 4; i++) slotLefts[i] = DiagramPos.X + (128 * i) + 5;
+            for (int i = 0; i < GameLimits.MaxPlayers; i++) slotLefts[i] = DiagramPos.X + (128 * i) + 5;
 
             // Draw background of tiny "sigils"
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < GameLimits.MaxPlayers; i++)
             {
                 // A 68 pixel square in the player color sits behind a 64 pixel picture, which
                 // leaves a 2 pixel colored border.
@@ -295,7 +295,7 @@ namespace PhysCoop
             Oak.DrawLeftSideText(spriteBatch, font, Title, LinePos, Color.White);
 
             // append player stats
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < GameLimits.MaxPlayers; i++)
             {
                 Oak.DrawLeftSideText(spriteBatch, font, playerStats[i], new Vector2(slotLeftX[i] + PlayerSpacing, LinePos.Y), Color.White);
 

@@ -455,7 +455,7 @@ namespace PhysCoop
                 float width = font.MeasureString( stringPlayer ).X * 0.8f + 64;
                 Rectangle windowRectangle = new Rectangle( 1147 - (int)width, 0, (int)width, 125 );
 
-                for( int i = 0; i < 4; i++ )
+                for( int i = 0; i < GameLimits.MaxPlayers; i++ )
                 {
                     // Players who have not joined get a dimmer slot and a dark red gamer picture.
                     float alphaModifier = ScreenManager.PlayerIsInGame[i] ? 0.6f : 0.3f;

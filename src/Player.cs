@@ -628,7 +628,7 @@ namespace PhysCoop
                     screen.MapAlreadyFailedTimer = 3 * 60;
                     // One explosion is spawned for each joined player, and all of them are placed
                     // at this player's position.
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < GameLimits.MaxPlayers; i++)
                         if (screenManager.PlayerIsInGame[i])
                             screen.particleEffectManager.CreateExplosion(new Vector3(Position.X, 64, Position.Z), 64);
                     screen.animTextManager.AddMessage(AnimatedTextManager.AnimatedMessage.WaveFailed);

@@ -83,25 +83,25 @@ namespace PhysCoop
         /// <summary>
         /// List of the players currently in the game
         /// </summary>
-        public bool[] PlayerIsInGame = new bool[4];
+        public bool[] PlayerIsInGame = new bool[GameLimits.MaxPlayers];
         /// <summary>
         /// List of players that are signed in
         /// </summary>
-        public bool[] PlayerIsSignedIn = new bool[4];
+        public bool[] PlayerIsSignedIn = new bool[GameLimits.MaxPlayers];
         /// <summary>
         /// Gamer object for each signed in player
         /// </summary>
-        public Gamer[] StoredGamer = new Gamer[4];
-        public GamerProfile[] StoredGamerProfile = new GamerProfile[4];
+        public Gamer[] StoredGamer = new Gamer[GameLimits.MaxPlayers];
+        public GamerProfile[] StoredGamerProfile = new GamerProfile[GameLimits.MaxPlayers];
 
         /// <summary>
         /// Lasts how long the game pad must vibrate for
         /// </summary>
-        int[] gamePadVibrationTimeLeft = new int[4];
-        float[] vibrationLeft = new float[4];
-        float[] vibrationRight = new float[4];
+        int[] gamePadVibrationTimeLeft = new int[GameLimits.MaxPlayers];
+        float[] vibrationLeft = new float[GameLimits.MaxPlayers];
+        float[] vibrationRight = new float[GameLimits.MaxPlayers];
 
-        bool[] resumeVibrationAfterMenu = new bool[4];
+        bool[] resumeVibrationAfterMenu = new bool[GameLimits.MaxPlayers];
 
         /// <summary>
         /// Prevent starting screen from always appearing when entering the Main Menu
@@ -143,8 +143,8 @@ namespace PhysCoop
         public bool RequestLoadGame = false;
         public bool RequestSaveGlobalSettings = false;
         public bool RequestLoadGlobalSettings = false;
-        public bool[] RequestSaveProfileSettings = new bool[4];
-        public bool[] RequestLoadProfileSettings = new bool[4];
+        public bool[] RequestSaveProfileSettings = new bool[GameLimits.MaxPlayers];
+        public bool[] RequestLoadProfileSettings = new bool[GameLimits.MaxPlayers];
 
         //Asking for user to choose main player
         public bool AskForMainProfile = false;
@@ -197,7 +197,7 @@ namespace PhysCoop
 
         // The current game settings
         public GameSettings GlobalSettings = new GameSettings();
-        public ProfileSettings[] PersonalSettings = new ProfileSettings[4];
+        public ProfileSettings[] PersonalSettings = new ProfileSettings[GameLimits.MaxPlayers];
         public SavedGame GameSaveInfo = new SavedGame();
         public int SaveId = 0;
 
@@ -247,7 +247,7 @@ namespace PhysCoop
             SignedInGamer.SignedOut += new EventHandler<SignedOutEventArgs>(PlayerSignedOut);
 
             //Initialize Profiles
-            for (int a = 0; a < 4; a++)
+            for (int a = 0; a < GameLimits.MaxPlayers; a++)
             {
                 PlayerIsInGame[a] = false;
                 PersonalSettings[a] = new ProfileSettings();
@@ -543,7 +543,7 @@ namespace PhysCoop
                                 LoadGame(SaveId);
                             // Profile requests are kept per pad. A player who signs in during play
                             // sets both NeedToUseStorage and their own load flag.
-                            for (int a = 0; a < 4; a++)
+                            for (int a = 0; a < GameLimits.MaxPlayers; a++)
                             {
                                 if (RequestSaveProfileSettings[a])
                                     SavePersonalSettings((PlayerIndex)a);
@@ -633,7 +633,7 @@ namespace PhysCoop
                         // state.
                         if (coveredByOtherScreen)
                         {
-                            for (int a = 0; a < 4; a++)
+                            for (int a = 0; a < GameLimits.MaxPlayers; a++)
                                 if (resumeVibrationAfterMenu[a])
                                     GamePad.SetVibration((PlayerIndex)a, 0f, 0f);
                                 else
@@ -644,7 +644,7 @@ namespace PhysCoop
                             // Rumble is re-applied every frame and counts down once per frame, so
                             // vibrationTime is measured in updates. A value of 60 gives about one
                             // second at 60 updates per second.
-                            for (int a = 0; a < 4; a++)
+                            for (int a = 0; a < GameLimits.MaxPlayers; a++)
                                 if (PlayerIsInGame[a] && gamePadVibrationTimeLeft[a] > 0)
                                 {
                                     GamePad.SetVibration((PlayerIndex)a, vibrationLeft[a], vibrationRight[a]);
@@ -1336,7 +1336,7 @@ namespace PhysCoop
 
         public void ClearAllGamepadVibrations()
         {
-            for (int a = 0; a < 4; a++)
+            for (int a = 0; a < GameLimits.MaxPlayers; a++)
             {
                 GamePad.SetVibration((PlayerIndex)a, 0f, 0f);
                 resumeVibrationAfterMenu[a] = false;

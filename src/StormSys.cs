@@ -231,7 +231,7 @@ namespace PhysCoop
                             {
                                 // Before a later wave spawns, co-op players further than 384 units
                                 // from the main player are moved next to the main player's area.
-                                for (int i = 0; i < 4; i++)
+                                for (int i = 0; i < GameLimits.MaxPlayers; i++)
                                 {
                                     if (!screenManager.PlayerIsInGame[i] ||
                                         (int)screenManager.MainPlayer == i)
@@ -362,7 +362,7 @@ namespace PhysCoop
             for (int i = 0; i < screen.Level.AreaList.Count; i++)
                 ClosedList.Add(screen.Level.AreaList[i]);
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < GameLimits.MaxPlayers; i++)
             {
                 if (!screenManager.PlayerIsInGame[i])
                     continue;

@@ -548,7 +548,7 @@ namespace PhysCoop
       }
       //player colision check
       AABB2D attackBox = new AABB2D(Oak.V3toV2(Position) - new Vector2(HalfWidth + 6, HalfWidth + 6), Oak.V3toV2(Position) + new Vector2(HalfWidth + 6, HalfWidth + 6));
-      for (int i = 0; i < 4; i++)
+      for (int i = 0; i < GameLimits.MaxPlayers; i++)
       {
         if (!screenManager.PlayerIsInGame[i]) continue;
         if (Oak.IntersectAABB2DvsAABB2D(ref attackBox, ref screen.playerList[i].AABB))
